@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class OneScale : MonoBehaviour {
+	public OneScale () {
+	
+	}
+    public void OnEnable()
+    {
+    }
+    void OnDisable()
+    {
+        iTween.Stop();
+    }
+
+}

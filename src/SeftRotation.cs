@@ -1,0 +1,110 @@
+using UnityEngine;
+
+public class SeftRotation : MonoBehaviour {
+
+    /// <summary>
+    /// Turn rate in degrees per second, scaled by frame time.
+    /// </summary>
+    private float speed = 50f;
+    public bool isRot = false;
+    public float angle;
+    public string direction;
+
+
+
+
+	// Update is called once per frame
+	void Update () {
+        // Turns only while isRot is set. OnRotStart sets it, and reaching the target or OnRotOver
+        // clears it.
+        if (isRot)
+        {
+            if (direction == "right")
+            {
+                transform.Rotate(Vector3.up * Time.deltaTime * speed);
+                // Both sides are truncated to whole degrees and compared one degree short of the
+                // target, so a frame step that lands between degrees still stops. With angle 180,
+                // turning stops once y is in [179, 180).
+                if ((int)transform.localEulerAngles.y == (int)angle - 1)
+                {
+                    isRot = false;
+                    // Snaps to the exact target so the truncation leaves no drift.
+                    transform.localEulerAngles = new Vector3(0, angle, 0);
+                    // Ending a turn also stops the parent's sound and hides the BubblesUp child if
+                    // they exist.
+                    if (transform.parent.GetComponent<AudioSource>() != null)
+                    {
+                        if (transform.parent.GetComponent<AudioSource>().isPlaying)
+                        {
+                            transform.parent.GetComponent<AudioSource>().Stop();
+                        }
+                    }
+                    if (transform.Find("BubblesUp") != null)
+                    {
+                        if (transform.Find("BubblesUp").gameObject.activeSelf)
+                        {
+                            transform.Find("BubblesUp").gameObject.SetActive(false);
+                        }
+                    }
+                }
+            }
+            else if(direction == "left"){
+                transform.Rotate(Vector3.up * Time.deltaTime * -speed);
+                // Turning left counts down, so the stop point is one degree above the target.
+                if ((int)transform.localEulerAngles.y == (int)angle + 1)
+                {
+                    isRot = false;
+                    transform.localEulerAngles = new Vector3(0, angle, 0);
+                    if (transform.parent.GetComponent<AudioSource>() != null)
+                    {
+                        if (transform.parent.GetComponent<AudioSource>().isPlaying)
+                        {
+                            transform.parent.GetComponent<AudioSource>().Stop();
+                        }
+                    }
+                    if (transform.Find("BubblesUp") != null)
+                    {
+                        if (transform.Find("BubblesUp").gameObject.activeSelf)
+                        {
+                            transform.Find("BubblesUp").gameObject.SetActive(false);
+                        }
+                    }
+                }
+            }
+            Debug.Log(transform.localEulerAngles.y);
+        }
+
+	}
+
+    public void OnRotStart()
+    {
+        isRot = true;
+    }
+
+    /// <summary>
+    /// Forces an early stop with the same snap and cleanup as a finished turn. It does nothing if
+    /// no turn is running.
+    /// </summary>
+    public void OnRotOver()
+    {
+        if (isRot)
+        {
+            isRot = false;
+            transform.localEulerAngles = new Vector3(0, angle, 0);
+            if (transform.parent.GetComponent<AudioSource>() != null)
+            {
+                if (transform.parent.GetComponent<AudioSource>().isPlaying)
+                {
+                    transform.parent.GetComponent<AudioSource>().Stop();
+                }
+            }
+            if (transform.Find("BubblesUp") != null)
+            {
+                if (transform.Find("BubblesUp").gameObject.activeSelf)
+                {
+                    transform.Find("BubblesUp").gameObject.SetActive(false);
+                }
+            }
+        }
+    }
+}
