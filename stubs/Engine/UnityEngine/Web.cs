@@ -7,7 +7,6 @@ using System.IO;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -18,10 +17,9 @@ namespace UnityEngine
         public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
     }
 
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         static readonly HttpClient client = new HttpClient();
-        readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
         readonly string m_Url;
         volatile bool m_Done;
         long m_Read, m_Length = -1;
@@ -77,14 +75,14 @@ namespace UnityEngine
             using (var request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, m_Url))
             {
                 if (form != null) request.Content = new FormUrlEncodedContent(form.fields);
-                using (HttpResponseMessage response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, m_Cancel.Token))
-                using (Stream body = await response.Content.ReadAsStreamAsync(m_Cancel.Token))
+                using (HttpResponseMessage response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead))
+                using (Stream body = await response.Content.ReadAsStreamAsync())
                 {
                     m_Length = response.Content.Headers.ContentLength ?? -1;
                     var data = new MemoryStream();
                     var buffer = new byte[16384];
                     int n;
-                    while ((n = await body.ReadAsync(buffer, 0, buffer.Length, m_Cancel.Token)) > 0)
+                    while ((n = await body.ReadAsync(buffer, 0, buffer.Length)) > 0)
                     {
                         data.Write(buffer, 0, n);
                         m_Read += n;
@@ -117,6 +115,5 @@ namespace UnityEngine
             }
         }
 
-        public void Dispose() { m_Cancel.Cancel(); }
     }
 }
