@@ -248,9 +248,7 @@ public class WeiGuanDown : MonoBehaviour
         }
         if (isFly)
         {
-            // Count-1 skips the last model in the list, so its animation never triggers the return
-            // to "idle".
-            for (int i = 0; i < mainModels.Count-1; i++)
+            for (int i = 0; i < mainModels.Count; i++)
             {
                 if (mainModels[i].transform.GetChild(0).GetComponent<Animation>().isPlaying)
                 {

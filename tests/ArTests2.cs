@@ -141,10 +141,10 @@ public class ArTests2 : PlayerTest
         GameObject[] sky = Enumerable.Range(0, 4).Select(k => Go("sky" + k)).ToArray();
         foreach (GameObject s in sky) s.SetActive(false);
         // insect / body (animated) / wing / insect (idle, fly)
-        var t = Build<WeiGuanDown>("shotaudio", new[] { "bee", "11zhiliao" }, n => P(n, "", P("body", A("Take 001:2"), P("wing", "", P("inner", A("idle:1", "fly:1"))))),
+        var t = Build<WeiGuanDown>("shotaudio", new[] { "11zhiliao", "bee" }, n => P(n, "", P("body", A("Take 001:2"), P("wing", "", P("inner", A("idle:1", "fly:1"))))),
             ("skyObjs", sky), ("skyClips", Clips("sky", 4)));
-        Found(t, 0);
-        Transform bee = Models(t)[0].transform, wing = bee.GetChild(0).GetChild(0);
+        Found(t, 1);
+        Transform bee = Models(t)[1].transform, wing = bee.GetChild(0).GetChild(0);
         Animation body = bee.GetChild(0).GetComponent<Animation>(), inner = wing.GetChild(0).GetComponent<Animation>();
         Assert.True(inner.IsPlaying("idle"));
         bee.position = new Vector3(3, 2, 4);
@@ -152,17 +152,17 @@ public class ArTests2 : PlayerTest
         Assert.True(body.IsPlaying("Take 001"));
         Assert.True(inner.IsPlaying("fly"));
         GameObject shown = Assert.Single(sky, s => s.activeSelf);
-        Assert.Equal(new[] { "s0", shown.name }, Player.Sounds);
+        Assert.Equal(new[] { "s1", shown.name }, Player.Sounds);
         Assert.Equal(3f, shown.transform.position.x, 3);
         Assert.Equal(4f, shown.transform.position.z, 3);
         Player.Run(1.1f);
         Assert.True(inner.IsPlaying("idle"));
-        Tap(Models(t)[1].transform); // "11zhiliao" does not fly
-        Assert.False(Models(t)[1].transform.GetChild(0).GetComponent<Animation>().isPlaying);
+        Tap(Models(t)[0].transform); // "11zhiliao" does not fly
+        Assert.False(Models(t)[0].transform.GetChild(0).GetComponent<Animation>().isPlaying);
         wing.localPosition = Vector3.one;
-        Lost(t, 0);
+        Lost(t, 1);
         Assert.DoesNotContain(sky, s => s.activeSelf);
-        Call(t, "GetModelMssage", 0);
+        Call(t, "GetModelMssage", 1);
         Assert.Equal(Vector3.zero, wing.localPosition);
         Close(t);
     }
