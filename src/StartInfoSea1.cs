@@ -143,9 +143,10 @@ public class StartInfoSea1 : MonoBehaviour {
                 // The model named "4jushi" gets no SeftRotation, so tapping it does not turn it.
                 if(data[i]["name"].ToString() != "4jushi"){
                     modelObj.transform.GetChild(0).gameObject.AddComponent<SeftRotation>();
+                    modelObj.transform.GetChild(0).GetComponent<SeftRotation>().direction = data[i]["direction"].ToString();
                 }
-                // Sea entries only read contentjson and audio. They have no animaljson or shout
-                // fields.
+                // Sea entries read contentjson, audio and (for turning models) direction. They have no
+                // animaljson or shout fields.
                 modelObj.GetComponent<SeftInfo>().m_AnimalConent = data[i]["contentjson"].ToString();
                 modelObj.GetComponent<SeftInfo>().m_AnimalClip = m_AssetBundle.LoadAsset(data[i]["audio"].ToString()) as AudioClip;
                 mainModels.Add(modelObj);
