@@ -143,18 +143,21 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int mask) { return new LayerMask { m_Mask = mask }; }
 
-        // Layer names come from the project's ProjectSettings/TagManager.asset, one "- name" line per layer from 0.
-        public static int NameToLayer(string layerName)
+        // Layer names come from the project's ProjectSettings/TagManager.asset, one "- name" line per layer from 0,
+        // read once.
+        static string[] layers;
+        public static int NameToLayer(string layerName) { return Array.IndexOf(layers ?? (layers = ReadLayers()), layerName); }
+
+        static string[] ReadLayers()
         {
             for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
             {
                 string file = Path.Combine(dir, "ProjectSettings", "TagManager.asset");
-                if (!File.Exists(file)) continue;
-                string[] layers = File.ReadAllLines(file).SkipWhile(l => l.Trim() != "layers:").Skip(1)
-                    .TakeWhile(l => l.TrimStart().StartsWith("-")).Select(l => l.Trim().Substring(1).Trim()).ToArray();
-                return Array.IndexOf(layers, layerName);
+                if (File.Exists(file))
+                    return File.ReadAllLines(file).SkipWhile(l => l.Trim() != "layers:").Skip(1)
+                        .TakeWhile(l => l.TrimStart().StartsWith("-")).Select(l => l.Trim().Substring(1).Trim()).ToArray();
             }
-            return -1;
+            return new string[0];
         }
     }
 }
