@@ -23,9 +23,9 @@ public class SeftRotation : MonoBehaviour {
             {
                 transform.Rotate(Vector3.up * Time.deltaTime * speed);
                 // Both sides are truncated to whole degrees and compared one degree short of the
-                // target, so a frame step that lands between degrees still stops. With angle 180,
-                // turning stops once y is in [179, 180).
-                if ((int)transform.localEulerAngles.y == (int)angle - 1)
+                // target, wrapped round 0/360, so a frame step that lands between degrees still stops.
+                // With angle 180, turning stops once y is in [179, 180); with angle 0, in [359, 360).
+                if ((int)transform.localEulerAngles.y == ((int)angle + 359) % 360)
                 {
                     isRot = false;
                     // Snaps to the exact target so the truncation leaves no drift.
@@ -51,7 +51,7 @@ public class SeftRotation : MonoBehaviour {
             else if(direction == "left"){
                 transform.Rotate(Vector3.up * Time.deltaTime * -speed);
                 // Turning left counts down, so the stop point is one degree above the target.
-                if ((int)transform.localEulerAngles.y == (int)angle + 1)
+                if ((int)transform.localEulerAngles.y == ((int)angle + 1) % 360)
                 {
                     isRot = false;
                     transform.localEulerAngles = new Vector3(0, angle, 0);

@@ -61,15 +61,15 @@ public class BehaviourTests : PlayerTest
     }
 
     // A sea model as SeaDown sets it up: under a parent playing its sound, with a BubblesUp child, its angle its own.
-    SeftRotation Fish(string direction)
+    SeftRotation Fish(string direction, float angle = 180)
     {
         AudioSource sound = Add<AudioSource>("model");
         sound.clip = Clip("sea", 30);
         sound.Play();
         SeftRotation fish = Add<SeftRotation>("fish", sound.gameObject);
         Go("BubblesUp", fish.gameObject);
-        fish.transform.localEulerAngles = new Vector3(0, 180, 0);
-        fish.angle = 180;
+        fish.transform.localEulerAngles = new Vector3(0, angle, 0);
+        fish.angle = angle;
         fish.direction = direction;
         return fish;
     }
@@ -77,7 +77,7 @@ public class BehaviourTests : PlayerTest
     static void AssertRotationOver(SeftRotation fish)
     {
         Assert.False(fish.isRot);
-        Assert.Equal(180f, fish.transform.localEulerAngles.y, 2);
+        Assert.Equal(fish.angle, fish.transform.localEulerAngles.y, 2);
         Assert.False(fish.transform.parent.GetComponent<AudioSource>().isPlaying);
         Assert.False(fish.transform.Find("BubblesUp").gameObject.activeSelf);
     }
@@ -99,10 +99,10 @@ public class BehaviourTests : PlayerTest
     [Fact]
     public void B2_SeftRotation_TurnsLeftAndStopsEarly()
     {
-        SeftRotation fish = Fish("left");
+        SeftRotation fish = Fish("left", 359);   // the stop point wraps round 0/360
         fish.OnRotStart();
         Player.Run(1);
-        Assert.InRange(fish.transform.localEulerAngles.y, 128f, 132f);
+        Assert.InRange(fish.transform.localEulerAngles.y, 307f, 311f);
         Assert.InRange(Until(() => !fish.isRot), 6f, 6.5f);
         AssertRotationOver(fish);
 
