@@ -309,9 +309,9 @@ public class CosmosDown : MonoBehaviour
                 mainModels[i].transform.localPosition = Vector3.zero;
                 mainModels[i].transform.localRotation = Quaternion.Euler(Vector3.zero);
                 mainModels[i].transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
-                if (mainModels[id].transform.GetChild(0).transform.Find("Particle") != null)
+                if (mainModels[i].transform.GetChild(0).transform.Find("Particle") != null)
                 {
-                    mainModels[id].transform.GetChild(0).transform.Find("Particle").gameObject.SetActive(true);
+                    mainModels[i].transform.GetChild(0).transform.Find("Particle").gameObject.SetActive(true);
                 }
 
                 foreach (Transform c in mainModels[i].transform.GetComponentsInChildren<Transform>())
@@ -320,9 +320,9 @@ public class CosmosDown : MonoBehaviour
 					c.gameObject.layer = LayerMask.NameToLayer("Default");
                 }
 
-                if (mainModels[id].transform.GetChild(0).transform.Find("Particle") != null)
+                if (mainModels[i].transform.GetChild(0).transform.Find("Particle") != null)
                 {
-                    mainModels[id].transform.GetChild(0).transform.Find("Particle").gameObject.SetActive(false);
+                    mainModels[i].transform.GetChild(0).transform.Find("Particle").gameObject.SetActive(false);
                 }
             }
             

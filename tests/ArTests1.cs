@@ -108,6 +108,8 @@ public class ArTests1 : ArTest
         Assert.True(particle.activeSelf);
         Lost(t, 0, true);
         Assert.True(planet.GetComponent<Animation>().IsPlaying("up"));
+        Call(t, "GetModelMssage", 1);   // another card found: the lost earth goes back, its Particle too
+        Assert.Equal(0, particle.layer);
         Close(t);
     }
 
