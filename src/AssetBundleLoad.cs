@@ -130,6 +130,14 @@ public class AssetBundleLoad : MonoBehaviour
         {
             Debug.Log("No AssetBundle.");
         }
+        if (isDown)
+        {
+            //没有下载到资源：归还下载名额，按钮可以再次下载
+            isDown = false;
+            IsDownOK = true;
+            StaticVaule.downcount--;
+            LocalExist();
+        }
     }
     void CreateModelAndImageFile(string path, string name, byte[] info, int length)
     {

@@ -216,6 +216,12 @@ public class MenuTests : PlayerTest
         lost.LoadingScene();
         Assert.True(Player.RunUntil(() => Logged("404")));
         Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "menu_lost.assetbundle")));
+        Assert.Equal(0, StaticVaule.downcount);   // the slot is given back, and the button works again
+        Assert.Equal("未下载", lost.progressLabels.text);
+        Serve("menu_nowhere");
+        lost.LoadingScene();
+        Assert.True(Player.RunUntil(() => lost.progressLabels.text == "已下载"));
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "menu_lost.assetbundle")));
     }
 
     [Fact]
