@@ -14,7 +14,7 @@ public class ArTests1 : ArTest
     // A1/A2: "run" from the animation button and from a tap, with the model's shot sound, back to idle in 2–4 s.
     T Animals<T>() where T : MonoBehaviour
     {
-        T t = Build<T>("shotaudio", new[] { "wolf", "24huoshan" }, n => P(n, "", P("body", A("idle:1", "run:1")), P("label")));
+        T t = Build<T>("shotaudio", new[] { "wolf", "24huoshan" }, n => P(n, "", P("body", A("idle:9", "run:9")), P("label")));
         Found(t, 0);
         Animation body = Models(t)[0].transform.GetChild(0).GetComponent<Animation>();
         Transform anims = Field(t, "btnAnimatorParent");
@@ -95,7 +95,7 @@ public class ArTests1 : ArTest
     [Fact]
     public void A5_CosmosDown()
     {
-        var t = Build<CosmosDown>("shotaudio", new[] { "earth", "moon" }, n => P(n, "", P("planet", A("up:1", "path:1"), P("Particle"))));
+        var t = Build<CosmosDown>("shotaudio", new[] { "earth", "moon" }, n => P(n, "", P("planet", A("up:9", "path:1"), P("Particle"))));
         Found(t, 0);
         Transform planet = Models(t)[0].transform.GetChild(0);
         GameObject particle = planet.Find("Particle").gameObject;

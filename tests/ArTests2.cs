@@ -42,7 +42,7 @@ public class ArTests2 : ArTest
         GameObject[] sky = Enumerable.Range(0, 4).Select(k => Go("sky" + k)).ToArray();
         foreach (GameObject s in sky) s.SetActive(false);
         // insect / body (animated) / wing / insect (idle, fly)
-        var t = Build<WeiGuanDown>("shotaudio", new[] { "11zhiliao", "bee" }, n => P(n, "", P("body", A("Take 001:2"), P("wing", "", P("inner", A("idle:1", "fly:1"))))),
+        var t = Build<WeiGuanDown>("shotaudio", new[] { "11zhiliao", "bee", "ant" }, n => P(n, "", P("body", A("Take 001:2"), P("wing", "", P("inner", A("idle:9", "fly:9"))))),
             ("skyObjs", sky), ("skyClips", Clips("sky", 4)));
         Found(t, 1);
         Transform bee = Models(t)[1].transform, wing = bee.GetChild(0).GetChild(0);
@@ -60,6 +60,11 @@ public class ArTests2 : ArTest
         Assert.True(inner.IsPlaying("idle"));
         Tap(Models(t)[0].transform); // "11zhiliao" does not fly
         Assert.False(Models(t)[0].transform.GetChild(0).GetComponent<Animation>().isPlaying);
+        Player.Run(1);   // the bee's "Take 001" has ended: the ant's flight is followed on its own
+        Transform ant = Models(t)[2].transform;
+        Tap(ant);
+        Player.Run(1.1f);
+        Assert.True(ant.GetChild(0).GetChild(0).GetChild(0).GetComponent<Animation>().IsPlaying("idle"));
         wing.localPosition = Vector3.one;
         Lost(t, 1);
         Assert.DoesNotContain(sky, s => s.activeSelf);
@@ -100,7 +105,7 @@ public class ArTests2 : ArTest
     public void A11_ShengHuoDown()
     {
         // thing / { toy (tiao, gun), label }
-        var t = Build<ShengHuoDown>(null, new[] { "cup", "lamp" }, n => P(n, "", P("toy", A("tiao:1", "gun:1")), P("label", Off)), ("clickClips", Clips("k", 2)));
+        var t = Build<ShengHuoDown>(null, new[] { "cup", "lamp" }, n => P(n, "", P("toy", A("tiao:9", "gun:1")), P("label", Off)), ("clickClips", Clips("k", 2)));
         Found(t, 0);
         Transform cup = Models(t)[0].transform, toy = cup.GetChild(0);
         Assert.True(toy.GetComponent<Animation>().IsPlaying("tiao"));

@@ -23,7 +23,7 @@ public class ArTests3 : PlayerTest
         assets.Add(("info.json", "[" + string.Join(",", info) + "]"));
         for (int i = 0; i < names.Length; i++)
         {
-            assets.Add((names[i] + ".prefab", Q($"{{'name':'{names[i]}','children':[{{'name':'npc','animation':{{'idle':2,'run':1.5}}}},{{'name':'label'}}]}}")));
+            assets.Add((names[i] + ".prefab", Q($"{{'name':'{names[i]}','children':[{{'name':'npc','animation':{{'idle':9,'run':9}}}},{{'name':'label'}}]}}")));
             assets.Add(($"c{i}.json", Q($"[{{'ButName':'Food{i}','Content':'Meat{i}'}},{{'ButName':'Home','Content':'Woods'}}]")));
             assets.Add(($"an{i}.json", Q("[{'ButName':'Run','Content':'run'}]")));
             assets.Add(($"a{i}.wav", Wav(1)));
@@ -236,8 +236,8 @@ public class ArTests3 : PlayerTest
         string dir = Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "arjson")).FullName;
         File.WriteAllText(Path.Combine(dir, "wolf.json"), Q("[{'ButName':'Food','Content':'Meat'},{'ButName':'Home','Content':'Woods'}]"));
         File.WriteAllText(Path.Combine(dir, "wolfAnim.json"), Q("[{'ButName':'Run','Content':'run'}]"));
-        // The model, as the scene holds it: a body with idle (1 s) and run (2 s) cycling idle, and a label.
-        File.WriteAllBytes(Path.Combine(Root, "wolf.b"), Bundle(("wolf.prefab", Q("{'children':[{'name':'body','animation':{'idle':1,'run':2}},{'name':'label'}]}"))));
+        // The model, as the scene holds it: a body with idle (9 s) and run (2 s) cycling idle, and a label.
+        File.WriteAllBytes(Path.Combine(Root, "wolf.b"), Bundle(("wolf.prefab", Q("{'children':[{'name':'body','animation':{'idle':9,'run':2}},{'name':'label'}]}"))));
         AssetBundleCreateRequest request = AssetBundle.LoadFromFileAsync(Path.Combine(Root, "wolf.b"));
         Player.RunUntil(() => request.isDone);
         GameObject wolf = UnityEngine.Object.Instantiate((GameObject)request.assetBundle.LoadAsset("wolf"));
@@ -265,12 +265,12 @@ public class ArTests3 : PlayerTest
         Player.Run(1.1f);
         Assert.Equal(s.tp_TopWindows.from, s.tp_TopWindows.transform.localPosition);
 
-        // The animation button stops the idle cycle (due 3–6 s after Start), plays run for 2 s + 2–5 s, then idles.
+        // The animation button stops the idle cycle (due 11–14 s after Start), plays run for 2 s, waits 2–5 s, then idles.
         Click(s.btnAnimatorParent.transform.GetChild(0).gameObject);
         Assert.True(anim.IsPlaying("run"));
-        Player.Run(3.9f);
+        Player.Run(1.9f);
         Assert.True(anim.IsPlaying("run"));
-        Player.Run(3.2f);
+        Player.Run(5.2f);
         Assert.True(anim.IsPlaying("idle"));
 
         Toggles(s.OnModel, label);

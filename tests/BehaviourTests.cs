@@ -42,7 +42,7 @@ public class BehaviourTests : PlayerTest
     [Fact]
     public void B1_RandIdleAnimaton()
     {
-        Animation anim = Model(out AnimationClip[] clips, ("idle", 1f), ("walk", 2f), ("run", 1f)).GetComponent<Animation>();
+        Animation anim = Model(out AnimationClip[] clips, ("idle", 1f), ("walk", 2f), ("run", 9f)).GetComponent<Animation>();
         var idle = Scene<RandIdleAnimaton>(("animation", anim), ("clips", clips.Take(2).ToArray()));
         Player.Frame();
         Assert.True(anim.IsPlaying("idle"));
@@ -50,8 +50,7 @@ public class BehaviourTests : PlayerTest
         Assert.InRange(Until(() => anim.IsPlaying("idle")), 4f, 7.05f);   // walk 2 s + 2–5 s, then round to the first
 
         idle.StopAnimation();
-        Player.Run(8);
-        Assert.True(anim.IsPlaying("idle"));
+        Assert.False(Player.RunUntil(() => anim.IsPlaying("walk"), 8));   // the stopped cycle starts no other clip
         idle.Play("run");
         Player.Run(8);
         Assert.True(anim.IsPlaying("run"));

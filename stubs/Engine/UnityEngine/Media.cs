@@ -42,8 +42,9 @@ namespace UnityEngine
             }
         }
 
-        public bool isPlaying { get { return m_Playing != null; } }
-        public bool IsPlaying(string name) { return m_Playing == name; }
+        // Clips play once (the default wrap mode): one that has played for its length has stopped.
+        public bool isPlaying { get { return m_Playing != null && Time.time - m_Start < this[m_Playing].length; } }
+        public bool IsPlaying(string name) { return m_Playing == name && isPlaying; }
         public bool Play() { return clip != null && Play(clip.name); }
         public bool Play(string animation)
         {
