@@ -50,7 +50,7 @@ public class BehaviourTests : PlayerTest
         Assert.InRange(Until(() => anim.IsPlaying("idle")), 4f, 7.05f);   // walk 2 s + 2–5 s, then round to the first
 
         idle.StopAnimation();
-        Assert.False(Player.RunUntil(() => anim.IsPlaying("walk"), 8));   // the stopped cycle starts no other clip
+        for (int f = 0; f < 400; f++, Player.Frame()) Assert.False(anim.IsPlaying("walk"));   // 8 s: the stopped cycle starts no other clip
         idle.Play("run");
         Player.Run(8);
         Assert.True(anim.IsPlaying("run"));
