@@ -77,6 +77,8 @@ static class Program
         set.windows = new[] { Go("CopyrightWindow", ui), Go("ShareWindow", ui) };
         foreach (GameObject w in set.windows) w.SetActive(false);
         set.m_Audio = settings.AddComponent<AudioSource>();
+        set.m_Audio.clip = AudioClip.Create("music", 44100 * 120, 2, 44100, false);
+        set.m_Audio.Play();   // the menu music, playing on awake
         settings.SetActive(true);
 
         GameObject help = Go("Help", ui);

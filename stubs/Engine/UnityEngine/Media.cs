@@ -65,6 +65,7 @@ namespace UnityEngine
     {
         public float length { get; private set; }
         internal AudioClip(string name, float length) { this.name = name; this.length = length; }
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) { return new AudioClip(name, (float)lengthSamples / frequency); }
     }
 
     public sealed class AudioSource : Behaviour
