@@ -98,8 +98,8 @@ public class AnQuanDown : MonoBehaviour
     }
 
     /// <summary>
-    /// The bundle must already exist under persistentDataPath. If it is null or info is not an
-    /// array, the loading screen never closes.
+    /// The bundle must already exist under persistentDataPath. If info is not an array, the
+    /// loading screen never closes.
     /// </summary>
     IEnumerator Startload()
     {
@@ -111,6 +111,10 @@ public class AnQuanDown : MonoBehaviour
         if (m_AssetBundle == null)
         {
             Debug.Log("Failed to load AssetBundle!");
+            isDown = false;
+            Vuforia.CameraDevice.Instance.Init(Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+            Vuforia.CameraDevice.Instance.Start();
+            Loading.SetActive(false);
             yield break;
         }
         UnityEngine.Object infoText = m_AssetBundle.LoadAsset("info");
@@ -164,7 +168,7 @@ public class AnQuanDown : MonoBehaviour
         mainModels.Add(tempobj);
         instanceID++;
     Debug.Log("总共:" + data.Count + "--第" + instanceID + "-");
-    loadingImage.fillAmount = instanceID * (1f / (data.Count - 1));
+    loadingImage.fillAmount = instanceID * (1f / data.Count);
 
     // Unload(false) keeps the instantiated models and loaded clips.
     if (instanceID == data.Count)
@@ -297,10 +301,8 @@ public class AnQuanDown : MonoBehaviour
 
     void CreatContentButton(string tmp)
     {
-        // Removes every space, including spaces inside values.
-        string editStr = tmp.Replace(" ", string.Empty);
 
-        textData = JsonMapper.ToObject(editStr);
+        textData = JsonMapper.ToObject(tmp);
 
         if (textData.IsArray)
         {

@@ -42,6 +42,7 @@ public class AnimalDown : MonoBehaviour
     public Image loadingImage;
     public Text progressLabels;//进度条
     private AssetBundleCreateRequest bundleLoadRequest;
+    private Coroutine wtCoroutine;
     private void OnEnable()
     {
         EasyTouch.On_SimpleTap += On_SimpleTap;
@@ -89,6 +90,10 @@ public class AnimalDown : MonoBehaviour
         if (m_AssetBundle == null)//判断AssetBundle资源是否正确获取
         {
             Debug.Log("Failed to load AssetBundle!");
+            isDown = false;
+            Vuforia.CameraDevice.Instance.Init(Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+            Vuforia.CameraDevice.Instance.Start();
+            Loading.SetActive(false);
             yield break;
         }
         // The bundle must contain a text asset named "info" holding a JSON array with one entry
@@ -166,9 +171,7 @@ public class AnimalDown : MonoBehaviour
         mainModels.Add(tempobj);
         instanceID++;
         Debug.Log("总共:" + data.Count + "--第" + instanceID + "-");
-        // Divides by data.Count - 1, so the bar is already full one model early: with 5 models,
-        // the 4th gives 4 × 0.25 = 1. With a single model the divisor is zero.
-        loadingImage.fillAmount = instanceID * (1 / (float)(data.Count - 1));
+        loadingImage.fillAmount = instanceID * (1 / (float)data.Count);
         // The camera is only restarted after the last model, so tracking cannot show a card before
         // its model exists.
         if (instanceID == data.Count)
@@ -289,13 +292,15 @@ public class AnimalDown : MonoBehaviour
                     // The int overload excludes the upper bound, so index stays inside the list.
                     int index = UnityEngine.Random.Range(0, tempAnimalInfo.animationClipName.Count);
                     tempAnimalInfo.m_Animation.CrossFade(tempAnimalInfo.animationClipName[index]);
-                    // Random.Range(1, 3) on ints returns 1 or 2. The value is passed on, but
-                    // OnWaitTimeOver waits 2 to 4 seconds instead.
+                    // Random.Range(1, 3) on ints returns 1 or 2: the clip plays once or twice.
                     float _time = tempAnimalInfo.m_Animation[tempAnimalInfo.animationClipName[index]].length * UnityEngine.Random.Range(1, 3);
                     // Stops any earlier return-to-idle coroutine so it cannot cut off the new
-                    // action.
-                    StopAllCoroutines();
-                    StartCoroutine(OnWaitTimeOver(tempAnimalInfo.m_Animation, _time, tempAnimalInfo.GetComponent<AudioSource>()));
+                    // action; the model loading goes on.
+                    if (wtCoroutine != null)
+                    {
+                        StopCoroutine(wtCoroutine);
+                    }
+                    wtCoroutine = StartCoroutine(OnWaitTimeOver(tempAnimalInfo.m_Animation, _time, tempAnimalInfo.GetComponent<AudioSource>()));
                     if (tempAnimalInfo.m_ShotClip != null)
                     {
                         tempAnimalInfo.GetComponent<AudioSource>().clip = tempAnimalInfo.m_ShotClip;
@@ -307,8 +312,7 @@ public class AnimalDown : MonoBehaviour
     }
     IEnumerator OnWaitTimeOver(Animation anim, float m_time, AudioSource m_audio)
     {
-        // The duration is chosen at random here and the m_time argument goes unused.
-        yield return new WaitForSeconds(UnityEngine.Random.Range(2f, 4f));
+        yield return new WaitForSeconds(m_time);
         anim.CrossFade("idle");
         if (m_audio.isPlaying)
         {
@@ -415,15 +419,12 @@ public class AnimalDown : MonoBehaviour
                 m_CurAnimation.transform.parent.GetComponent<AudioSource>().clip = m_CurAnimation.transform.parent.GetComponent<AnimalInfo>().m_ShotClip;
                 m_CurAnimation.transform.parent.GetComponent<AudioSource>().Play();
             }
-            StartCoroutine(OnWaitTimeOver(m_CurAnimation, _time, m_CurAnimation.transform.parent.GetComponent<AudioSource>()));
+            wtCoroutine = StartCoroutine(OnWaitTimeOver(m_CurAnimation, _time, m_CurAnimation.transform.parent.GetComponent<AudioSource>()));
         }
     }
     void CreatContentButton(string tmp)
     {
-        // All spaces are removed before parsing, including those inside the text shown to the
-        // user.
-        string str = tmp.Replace(" ", string.Empty);
-        textData = JsonMapper.ToObject(str);
+        textData = JsonMapper.ToObject(tmp);
         if (textData.IsArray)
         {
             for (int a = 0; a < textData.Count; a++)

@@ -51,7 +51,8 @@ public class AnimalDown1 : MonoBehaviour
     }
     IEnumerator LoadAssetBundle()
     {
-        string filepath = "file:///" + Application.streamingAssetsPath + "/yeshengdongwu.assetbundle";
+        // On Android the streaming assets path is already a jar:file:// URL.
+        string filepath = (Application.platform == RuntimePlatform.Android ? "" : "file:///") + Application.streamingAssetsPath + "/yeshengdongwu.assetbundle";
         print(filepath);
         www = new WWW(filepath);
         isDown = true;
@@ -87,7 +88,7 @@ public class AnimalDown1 : MonoBehaviour
         GameObject tempobj = Instantiate(obj);
         tempobj.name = data[instanceID]["name"].ToString();
         //加入换行用的(只用于小班)
-        tempobj.transform.localPosition = new Vector3(instanceID, 0, col);
+        tempobj.transform.localPosition = new Vector3(instanceID % 10, 0, col);
         if (instanceID % 10 == 0)
         {
             col += 1;

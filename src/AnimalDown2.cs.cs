@@ -40,6 +40,7 @@ public class AnimalDown2 : MonoBehaviour {
     public Text progressLabels;
 
     AssetBundleCreateRequest bundleLoadRequest;
+    Coroutine wtCoroutine;
 
     void OnEnable()
     {
@@ -100,6 +101,10 @@ public class AnimalDown2 : MonoBehaviour {
         if (m_AssetBundle == null)
         {
             Debug.Log("Failed to load AssetBundle!");
+            isDown = false;
+            Vuforia.CameraDevice.Instance.Init(Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+            Vuforia.CameraDevice.Instance.Start();
+            Loading.SetActive(false);
             yield break;
         }
         var intro = m_AssetBundle.LoadAsset("info").ToString();
@@ -163,10 +168,7 @@ public class AnimalDown2 : MonoBehaviour {
 
         instanceID++;
         Debug.Log("总共:" + data.Count + "--第" + instanceID + "-");
-        // Divides by data.Count - 1, so the bar reaches full one model early: with 5 entries it
-        // reads 0.25, 0.5, 0.75, 1.0 and then 1.25 (Image clamps fill to 1). With a single entry
-        // the divisor is zero, giving infinity.
-        loadingImage.fillAmount = instanceID * (1.0f / (data.Count - 1));
+        loadingImage.fillAmount = instanceID * (1.0f / data.Count);
         if (instanceID == data.Count)
         {
             StopCoroutine("WaitAndPrint");
@@ -292,10 +294,13 @@ public class AnimalDown2 : MonoBehaviour {
                     // Random.Range with int arguments excludes the upper bound, so the multiplier
                     // is 1 or 2.
                     float randomClipTime = clipLength * Random.Range(1, 3);
-                    // Stopping every coroutine cancels a pending return to idle from an earlier
-                    // tap, so a newer animation is not cut short.
-                    StopAllCoroutines();
-                    StartCoroutine(OnWaitTimeOver(info.m_Animation, randomClipTime, info.GetComponent<AudioSource>()));
+                    // Cancels a pending return to idle from an earlier tap, so a newer animation is
+                    // not cut short; the model loading goes on.
+                    if (wtCoroutine != null)
+                    {
+                        StopCoroutine(wtCoroutine);
+                    }
+                    wtCoroutine = StartCoroutine(OnWaitTimeOver(info.m_Animation, randomClipTime, info.GetComponent<AudioSource>()));
                     if (info.m_ShotClip != null)
                     {
                         info.GetComponent<AudioSource>().clip = info.m_ShotClip;
@@ -309,9 +314,7 @@ public class AnimalDown2 : MonoBehaviour {
 
     IEnumerator OnWaitTimeOver(Animation anim, float m_time, AudioSource m_audio)
     {
-        // The wait is a random 2 to 4 seconds; the computed m_time is passed in but not used for
-        // the delay.
-        yield return new WaitForSeconds(Random.Range(2f, 4f));
+        yield return new WaitForSeconds(m_time);
         anim.CrossFade("idle");
         if (m_audio.isPlaying)
         {
@@ -425,16 +428,13 @@ public class AnimalDown2 : MonoBehaviour {
                 m_CurAnimation.transform.parent.GetComponent<AudioSource>().clip = m_CurAnimation.transform.parent.GetComponent<AnimalInfo>().m_ShotClip;
                 m_CurAnimation.transform.parent.GetComponent<AudioSource>().Play();
             }
-            StartCoroutine(OnWaitTimeOver(m_CurAnimation, randomClipTime, m_CurAnimation.transform.parent.GetComponent<AudioSource>()));
+            wtCoroutine = StartCoroutine(OnWaitTimeOver(m_CurAnimation, randomClipTime, m_CurAnimation.transform.parent.GetComponent<AudioSource>()));
         }
     }
     //加载动物介绍ButtonList
     void CreatContentButton(string tmp)
     {
-        // All spaces are stripped before parsing, which also removes them from the description
-        // text shown to the user.
-        string str = tmp.Replace(" ", string.Empty);
-        textData = JsonMapper.ToObject(str);
+        textData = JsonMapper.ToObject(tmp);
         if (textData.IsArray)
         {
             for (int i = 0; i < textData.Count; i++)

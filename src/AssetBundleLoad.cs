@@ -146,10 +146,10 @@ public class AssetBundleLoad : MonoBehaviour
         t.Delete();
         try
         {
-            sw = t.Create();
-            sw.Write(info, 0, length);
-            sw.Close();
-            sw.Dispose();
+            using (sw = t.Create())
+            {
+                sw.Write(info, 0, length);
+            }
             StaticVaule.downcount--;
             LocalExist();
             Debug.Log("完成流文件保存OKOK");
@@ -158,6 +158,9 @@ public class AssetBundleLoad : MonoBehaviour
         {
             Debug.Log("失败");
             Debug.Log(e);
+            //保存失败：归还下载名额，按钮可以再次下载
+            IsDownOK = true;
+            StaticVaule.downcount--;
         }
 
         Debug.Log("完成流文件保存");

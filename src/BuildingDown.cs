@@ -84,14 +84,17 @@ public class BuildingDown : MonoBehaviour
     }
     IEnumerator LoadAssetBundle()
     {
-        // The camera is restarted only when the last model is built, so a failed load leaves it
-        // off.
+        // The camera is restarted when the last model is built, or when the load fails.
         bundleLoadRequest = AssetBundle.LoadFromFileAsync(Path.Combine(Application.persistentDataPath, fileName));
         isDown = true; 
         yield return bundleLoadRequest;
         m_AssetBundle = bundleLoadRequest.assetBundle;
         if (m_AssetBundle == null){
             Debug.Log("Failed to load AssetBundle!");
+            isDown = false;
+            Vuforia.CameraDevice.Instance.Init(Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+            Vuforia.CameraDevice.Instance.Start();
+            Loading.SetActive(false);
             yield break;
         }
         Object files = m_AssetBundle.LoadAsset("info");
@@ -129,9 +132,7 @@ public class BuildingDown : MonoBehaviour
         mainModels.Add(tempobj);
         instanceID++;
         Debug.Log("总共:" + (data.Count ) + "--第" + instanceID + "-");
-        // As in CosmosDown, the fill uses Count - 1, so it reaches full one model early and
-        // divides by zero with a single entry.
-        loadingImage.fillAmount = instanceID * (1f / (data.Count - 1));
+        loadingImage.fillAmount = instanceID * (1f / data.Count);
         if (instanceID == data.Count)
         {
             StopCoroutine("WaitAndPrint");
@@ -284,9 +285,8 @@ public class BuildingDown : MonoBehaviour
 
     private void CreatContentButton(string tmp)
     {
-        string t2 = tmp.Replace(" ", string.Empty);
 
-        textData = JsonMapper.ToObject(t2);
+        textData = JsonMapper.ToObject(tmp);
         if (textData.IsArray)
         {
             for (int i = 0; i < textData.Count; i++)

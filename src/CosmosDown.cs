@@ -101,10 +101,14 @@ public class CosmosDown : MonoBehaviour
         isDown = true; 
         yield return bundleLoadRequest;
         m_AssetBundle = bundleLoadRequest.assetBundle;
-        // On failure the camera stays stopped and the loading screen stays up, because nothing
-        // after this point runs.
+        // On failure no model follows, so the camera starts again and the loading screen closes
+        // here.
         if (m_AssetBundle == null){
             Debug.Log("Failed to load AssetBundle!");
+            isDown = false;
+            Vuforia.CameraDevice.Instance.Init(Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+            Vuforia.CameraDevice.Instance.Start();
+            Loading.SetActive(false);
             yield break;
         }
         // The "info" asset holds a JSON array, one entry per model, with name, contentjson, audio
@@ -157,10 +161,7 @@ public class CosmosDown : MonoBehaviour
         mainModels.Add(tempobj);
         instanceID++;
         Debug.Log("总共:" + (data.Count  )+ "--第" + instanceID + "-");
-        // The divisor is Count - 1, so the bar fills one step early. For example, with 5 entries,
-        // the third model gives 3 × 0.25 = 0.75, and the fill is clamped at 1. With a single entry
-        // it divides by zero.
-        loadingImage.fillAmount = instanceID * (1f / (data.Count - 1));
+        loadingImage.fillAmount = instanceID * (1f / data.Count);
         if (instanceID == data.Count)
         {
 
@@ -369,10 +370,8 @@ public class CosmosDown : MonoBehaviour
 
     private void CreatContentButton(string tmp)
     {
-        // All spaces are removed before parsing, including spaces inside the text values.
-        string t2 = tmp.Replace(" ", string.Empty);
 
-        textData = JsonMapper.ToObject(t2);
+        textData = JsonMapper.ToObject(tmp);
         if (textData.IsArray)
         {
             for (int i = 0; i < textData.Count; i++)

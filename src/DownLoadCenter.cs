@@ -23,7 +23,7 @@ public class DownLoadCenter : MonoBehaviour
 	bool loadStart;
 	/// <summary>
 	/// Only one request is tracked; each new load replaces w, so LoadProgress follows the latest
-	/// one.
+	/// one. Each load reads its own request once it is done.
 	/// </summary>
 	WWW w;
 
@@ -83,11 +83,11 @@ public class DownLoadCenter : MonoBehaviour
 		}
 		// The file is read under id when one is given, otherwise under name; the cache key is
 		// always name.
-		string filepath = "jar:file://" + Application.persistentDataPath + "/" + _name;
+		string filepath = "file://" + Application.persistentDataPath + "/" + _name;
 
 		
 		Debug.Log ("本地获取路径:" + filepath);
-		w = new WWW (filepath);
+		WWW w = this.w = new WWW (filepath);
 		loadStart = true;
 		yield return w;
 		
@@ -133,10 +133,10 @@ public class DownLoadCenter : MonoBehaviour
 	IEnumerator LoadAssetFromWWW (string url, string type, string name, string id, bool isUnloadNow)
 	{
 		Debug.Log (url);
-		w = new WWW (url);
+		WWW w = this.w = new WWW (url);
 		loadStart = true;
 		yield return w;
-		if (w.isDone) {
+		if (w.isDone && w.error == null) {
 			Dictionary<string,Object> dic = new Dictionary<string,Object> ();
 			Object obj = null;
 			string txt = null;
@@ -180,6 +180,8 @@ public class DownLoadCenter : MonoBehaviour
 			
 			if (isUnloadNow)
 				Resources.UnloadUnusedAssets ();
+		} else {
+			Debug.LogError ("资源加载出错:" + w.error);
 		}
 		
 	}

@@ -38,6 +38,7 @@ public class LoadAB : MonoBehaviour
             GameObject obj = m_AssetBundle.LoadAsset("wolf") as GameObject;
 
             Instantiate(obj);
+            m_AssetBundle.Unload(false);
         }
     }
 }

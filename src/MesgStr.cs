@@ -77,6 +77,10 @@ public class MesgStr : MonoBehaviour {
 				if (Vector3.Cross (transform.forward, initDriection).y <= 0) {
 					//没有旋转 或顺时针上方 旋转
 					m_RotationY = m_Camera.eulerAngles.y - m_initRotation.y;
+					// A turn past 360 is unwrapped too: start 350, camera 10 gives 10-350+360 = 20.
+					if (m_RotationY < -180f) {
+						m_RotationY += 360f;
+					}
 					//限制幅度
 					m_RotationY = Mathf.Clamp (m_RotationY, 0, 180);
 				} else {
@@ -101,6 +105,9 @@ public class MesgStr : MonoBehaviour {
 				if (Vector3.Cross (transform.up, initYDriection).x <= 0) {
 					//没有旋转 或顺时针右方 旋转
 					m_RotationX = m_Camera.eulerAngles.x - m_initRotation.x;
+					if (m_RotationX < -180f) {
+						m_RotationX += 360f;
+					}
 
 					m_RotationX = Mathf.Clamp (m_RotationX, 0, xMax);
 		
@@ -127,6 +134,9 @@ public class MesgStr : MonoBehaviour {
 				if (Vector3.Cross (transform.right, initXDriection).z <= 0) {
 					//没有旋转 或顺时针右方 旋转
 					m_RotationZ = m_Camera.eulerAngles.z - m_initRotation.z;
+					if (m_RotationZ < -180f) {
+						m_RotationZ += 360f;
+					}
 
 						m_RotationZ = Mathf.Clamp (m_RotationZ, 0, zMax);
 				

@@ -33,7 +33,7 @@ public class MyGetRotation : MonoBehaviour {
 		
 		object res1 = mInfo.Invoke(transform, new object[]{ovalue});
 
-		return Parse (res1.ToString ());
+		return (Vector3)res1;
 	}
 
 	/// <summary>

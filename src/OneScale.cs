@@ -9,7 +9,7 @@ public class OneScale : MonoBehaviour {
     }
     void OnDisable()
     {
-        iTween.Stop();
+        iTween.Stop(gameObject);
     }
 
 }

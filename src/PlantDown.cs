@@ -114,6 +114,10 @@ public class PlantDown : MonoBehaviour {
         m_AssetBundle = bundleLoadRequest.assetBundle;
         if (m_AssetBundle == null) {
             Debug.Log ("Failed to load AssetBundle!");
+            isDown = false;
+            Vuforia.CameraDevice.Instance.Init (Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+            Vuforia.CameraDevice.Instance.Start ();
+            Loading.SetActive (false);
             yield break;
         }
         // The "info" asset holds a JSON array with one entry per model, each giving name,
@@ -168,9 +172,7 @@ public class PlantDown : MonoBehaviour {
 
         instanceID++;
         Debug.Log ("总共:" + data.Count + "--第" + instanceID + "-");
-        // Divides by Count - 1, so with 5 entries the bar reads 0.25, 0.5, 0.75, 1.0, 1.25; the
-        // last steps overshoot and are clamped to full by the Image.
-        loadingImage.fillAmount = (float)instanceID * (1.0f / ((float)data.Count - 1.0f));
+        loadingImage.fillAmount = (float)instanceID * (1.0f / (float)data.Count);
         if (instanceID == data.Count) {
 
             // This coroutine instance ends here anyway; the call only keeps a queued restart from
@@ -366,10 +368,7 @@ public class PlantDown : MonoBehaviour {
 
     private void CreatContentButton (string tmp)
     {
-        // Every space is stripped before parsing, including spaces inside the ButName and Content
-        // values.
-        string Dstr = tmp.Replace (" ", string.Empty);
-        textData = JsonMapper.ToObject (Dstr);
+        textData = JsonMapper.ToObject (tmp);
 
         if (textData.IsArray) {
 

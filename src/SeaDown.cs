@@ -79,8 +79,8 @@ public class SeaDown : MonoBehaviour
 
     void Start()
     {
-        // The camera stays stopped while the bundle loads; it is started again only after the last
-        // model is instantiated.
+        // The camera stays stopped while the bundle loads; it is started again after the last
+        // model is instantiated, or when the bundle fails to load.
         CameraDevice.Instance.Stop();
         CameraDevice.Instance.Deinit();
         StartCoroutine("LoadAssetBundle");
@@ -110,6 +110,10 @@ public class SeaDown : MonoBehaviour
         if (m_AssetBundle == null)
         {
             Debug.Log("Failed to load AssetBundle!");
+            isDown = false;
+            Vuforia.CameraDevice.Instance.Init(Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+            Vuforia.CameraDevice.Instance.Start();
+            Loading.SetActive(false);
             yield break;
         }
         // The "info" asset is a JSON array with one entry per model, each holding name,
@@ -185,9 +189,7 @@ public class SeaDown : MonoBehaviour
         instanceID++;
 
         Debug.Log("总共:" + data.Count + "--第" + instanceID + "-");
-        // Divides by Count - 1, so the bar fills before the last model; with 5 models it reaches
-        // 1.0 at the fourth and is clamped after that. A single entry divides by zero.
-        loadingImage.fillAmount = instanceID *(1.0f / (data.Count - 1));
+        loadingImage.fillAmount = instanceID *(1.0f / data.Count);
 
         if (instanceID == data.Count)
         {
@@ -337,11 +339,7 @@ public class SeaDown : MonoBehaviour
     void CreatContentButton(string tmp)
     {
 
-        // All spaces are removed before parsing, including spaces inside the button and content
-        // text.
-        string _tmp = tmp.Replace(" ", string.Empty);
-
-        textData = JsonMapper.ToObject(_tmp);
+        textData = JsonMapper.ToObject(tmp);
 
         if (textData.IsArray)
         {

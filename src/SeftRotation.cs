@@ -22,10 +22,10 @@ public class SeftRotation : MonoBehaviour {
             if (direction == "right")
             {
                 transform.Rotate(Vector3.up * Time.deltaTime * speed);
-                // Both sides are truncated to whole degrees and compared one degree short of the
-                // target, wrapped round 0/360, so a frame step that lands between degrees still stops.
-                // With angle 180, turning stops once y is in [179, 180); with angle 0, in [359, 360).
-                if ((int)transform.localEulerAngles.y == ((int)angle + 359) % 360)
+                // Stops once y is within this frame's step short of the target, wrapped round 0/360, so
+                // a slow frame that turns more than a degree still stops. At 50 fps with angle 180,
+                // turning stops once y is in [179, 180]; with angle 0, in [359, 360].
+                if ((angle - transform.localEulerAngles.y + 360) % 360 <= Time.deltaTime * speed)
                 {
                     isRot = false;
                     // Snaps to the exact target so the truncation leaves no drift.
@@ -50,8 +50,8 @@ public class SeftRotation : MonoBehaviour {
             }
             else if(direction == "left"){
                 transform.Rotate(Vector3.up * Time.deltaTime * -speed);
-                // Turning left counts down, so the stop point is one degree above the target.
-                if ((int)transform.localEulerAngles.y == ((int)angle + 1) % 360)
+                // Turning left counts down, so the stop window is one frame's step above the target.
+                if ((transform.localEulerAngles.y - angle + 360) % 360 <= Time.deltaTime * speed)
                 {
                     isRot = false;
                     transform.localEulerAngles = new Vector3(0, angle, 0);

@@ -109,6 +109,10 @@ public class ShengHuoDown : MonoBehaviour {
 		m_AssetBundle = bundleLoadRequest.assetBundle;
 		if (m_AssetBundle == null) {
 			Debug.Log ("Failed to load AssetBundle!");
+			isDown = false;
+			Vuforia.CameraDevice.Instance.Init (Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+			Vuforia.CameraDevice.Instance.Start ();
+			Loading.SetActive (false);
 			yield break;
 		}
 		Object testObj = m_AssetBundle.LoadAsset ("info");
@@ -152,7 +156,7 @@ public class ShengHuoDown : MonoBehaviour {
 
 		instanceID++;
 		Debug.Log ("总共:" + data.Count + "--第" + instanceID + "-");
-		loadingImage.fillAmount = (float)instanceID * (1.0f / ((float)data.Count - 1.0f));
+		loadingImage.fillAmount = (float)instanceID * (1.0f / (float)data.Count);
 		if (instanceID == data.Count) {
 
 			StopCoroutine ("WaitAndPrint");
@@ -330,8 +334,7 @@ public class ShengHuoDown : MonoBehaviour {
 
 	private void CreatContentButton (string tmp)
 	{
-		string Dstr = tmp.Replace (" ", string.Empty);
-		textData = JsonMapper.ToObject (Dstr);
+		textData = JsonMapper.ToObject (tmp);
 
 		if (textData.IsArray) {
 

@@ -109,11 +109,15 @@ public class SportDown : MonoBehaviour
         yield return bundleLoadRequest;
 
         m_AssetBundle = bundleLoadRequest.assetBundle;
-        // If the bundle is null, loading stops here. The camera stays stopped and the loading
-        // screen stays up.
+        // If the bundle is null, loading stops here: the camera starts again and the loading
+        // screen closes.
         if (m_AssetBundle == null)
         {
             Debug.Log("Failed to load AssetBundle!");
+            isDown = false;
+            Vuforia.CameraDevice.Instance.Init(Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+            Vuforia.CameraDevice.Instance.Start();
+            Loading.SetActive(false);
             yield break;
         }
 
@@ -165,7 +169,7 @@ public class SportDown : MonoBehaviour
         mainModels.Add(tempobj);
         instanceID++;
     Debug.Log("总共:" + data.Count + "--第" + instanceID + "-");
-    loadingImage.fillAmount = instanceID * (1f / (data.Count - 1));
+    loadingImage.fillAmount = instanceID * (1f / data.Count);
 
     // After the last model the camera is restarted with the back direction. Unload(false) keeps
     // the instantiated models and loaded clips alive.
@@ -349,10 +353,8 @@ public class SportDown : MonoBehaviour
     /// </summary>
     void CreatContentButton(string tmp)
     {
-        // All spaces are removed before parsing, including any inside the values.
-        string editStr = tmp.Replace(" ", string.Empty);
 
-        textData = JsonMapper.ToObject(editStr);
+        textData = JsonMapper.ToObject(tmp);
 
         if (textData.IsArray)
         {

@@ -130,6 +130,7 @@ public class StartInfo : MonoBehaviour {
             data = JsonMapper.ToObject(tmp);
             ReadJson();
         }
+        www.Dispose();
     }
 
     /// <summary>
@@ -280,9 +281,7 @@ public class StartInfo : MonoBehaviour {
     /// <param name="tmp"></param>
     private void CreatContentButton(string tmp)
     {
-        // Every space is removed before parsing, including spaces inside the text values.
-        string str = tmp.Replace(" ",string.Empty);
-        textData = JsonMapper.ToObject(str);
+        textData = JsonMapper.ToObject(tmp);
         if (textData.IsArray)
         {
             for (int i = 0; i < textData.Count; i++)
@@ -392,6 +391,7 @@ public class StartInfo : MonoBehaviour {
         // The bundle is unloaded with false, which keeps objects already loaded from it.
         StaticVaule.isPlay = false;
         SceneManager.LoadScene("Load");
-        m_AssetBundle.Unload(false);
+        if (m_AssetBundle != null)
+            m_AssetBundle.Unload(false);
     }
 }

@@ -123,6 +123,7 @@ public class StartInfoSea1 : MonoBehaviour {
             data = JsonMapper.ToObject(tmp);
             ReadJson();
         }
+        www.Dispose();
     }
 
     /// <summary>
@@ -236,9 +237,7 @@ public class StartInfoSea1 : MonoBehaviour {
     /// <param name="tmp"></param>
     private void CreatContentButton(string tmp)
     {
-        // Every space is removed before parsing, including spaces inside the text values.
-        string str = tmp.Replace(" ",string.Empty);
-        textData = JsonMapper.ToObject(str);
+        textData = JsonMapper.ToObject(tmp);
         if (textData.IsArray)
         {
             for (int i = 0; i < textData.Count; i++)
@@ -363,6 +362,7 @@ public class StartInfoSea1 : MonoBehaviour {
         StaticVaule.isPlay = false;
         SceneManager.LoadScene("Load");
         // The bundle is unloaded with false, which keeps objects already loaded from it.
-        m_AssetBundle.Unload(false);
+        if (m_AssetBundle != null)
+            m_AssetBundle.Unload(false);
     }
 }

@@ -75,6 +75,7 @@ public class StartInfoWeiGuan : MonoBehaviour
             data = JsonMapper.ToObject(Jsoninfo);
             ReadJson();
         }
+        www.Dispose();
     }
     public void ModelLost(int id)
     {
@@ -155,8 +156,7 @@ public class StartInfoWeiGuan : MonoBehaviour
     }
     private void CreatContentButton(string tmp)
     {
-        string json = tmp.Replace(" ", string.Empty);
-        textData = JsonMapper.ToObject(json);
+        textData = JsonMapper.ToObject(tmp);
         if (textData.IsArray)
         {
             for (int i = 0; i < textData.Count; i++)

@@ -10,6 +10,6 @@ public class StartModel : MonoBehaviour {
     }
     private void OnDisable()
     {
-        iTween.Stop();
+        iTween.Stop(gameObject);
     }
 }

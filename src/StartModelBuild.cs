@@ -11,6 +11,6 @@ public class StartModelBuild : MonoBehaviour
     }
     private void OnDisable()
     {
-        iTween.Stop();
+        iTween.Stop(gameObject);
     }
 }

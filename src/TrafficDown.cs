@@ -89,6 +89,10 @@ public class TrafficDown : MonoBehaviour
         if (m_AssetBundle == null)
         {
             Debug.Log("Failed to load AssetBundle!");
+            isDown = false;
+            Vuforia.CameraDevice.Instance.Init(Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+            Vuforia.CameraDevice.Instance.Start();
+            Loading.SetActive(false);
             yield break;
         }
 
@@ -136,7 +140,7 @@ public class TrafficDown : MonoBehaviour
         instanceID++;
 
         Debug.Log("总共:" + data.Count + "--第" + instanceID + "-");
-        loadingImage.fillAmount = instanceID * (1.0f / (data.Count - 1));
+        loadingImage.fillAmount = instanceID * (1.0f / data.Count);
         if (instanceID == data.Count)
         {
             StopCoroutine("WaitAndPrint");
@@ -442,8 +446,7 @@ public class TrafficDown : MonoBehaviour
     /// </summary>
     void CreatContentButton(string tmp)
     {
-        string tttmp = tmp.Replace(" ", string.Empty);
-        textData = JsonMapper.ToObject(tttmp);
+        textData = JsonMapper.ToObject(tmp);
         if (textData.IsArray)
         {
             for (int i = 0; i < textData.Count; i++)

@@ -114,6 +114,10 @@ public class WeaponDown : MonoBehaviour {
         if (m_AssetBundle == null)
         {
             Debug.Log("Failed to load AssetBundle!");
+            isDown = false;
+            Vuforia.CameraDevice.Instance.Init(Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+            Vuforia.CameraDevice.Instance.Start();
+            Loading.SetActive(false);
             yield break;
         }
 
@@ -177,8 +181,7 @@ public class WeaponDown : MonoBehaviour {
 
         Debug.Log("总共:" + data.Count + "--第" + instanceID + "-");
 
-        // With 5 entries, each loaded model adds 1/4 = 0.25 to the fill.
-        loadingImage.fillAmount = (instanceID) * (1.0f / (data.Count - 1));//0-count-1
+        loadingImage.fillAmount = (instanceID) * (1.0f / data.Count);
 
         if (instanceID == data.Count)
         {
@@ -220,11 +223,11 @@ public class WeaponDown : MonoBehaviour {
         mainModels[id].transform.localScale = Vector3.one / 3;
         mainModels[id].transform.localRotation = Quaternion.Euler(0, 0, 0);
         // A first child named "dx" or "Water" can be hidden by OnModel, so it is shown again here.
-        if (mainModels[ID].transform.GetChild(0).name == "dx"  || mainModels[ID].transform.GetChild(0).name == "Water")
+        if (mainModels[id].transform.GetChild(0).name == "dx"  || mainModels[id].transform.GetChild(0).name == "Water")
         {
-            if (!mainModels[ID].transform.GetChild(0).gameObject.activeSelf)
+            if (!mainModels[id].transform.GetChild(0).gameObject.activeSelf)
             {
-                mainModels[ID].transform.GetChild(0).gameObject.SetActive(true);
+                mainModels[id].transform.GetChild(0).gameObject.SetActive(true);
             }
         }
         if (isFly)
@@ -409,9 +412,7 @@ public class WeaponDown : MonoBehaviour {
 
     void CreatContentButton(string tmp)
     {
-        // Removes every space, including spaces inside the text values, before parsing.
-        string t = tmp.Replace(" ", string.Empty);
-        textData = JsonMapper.ToObject(t);
+        textData = JsonMapper.ToObject(tmp);
         if (textData.IsArray)
         {
             for (int i = 0; i < textData.Count; i++)

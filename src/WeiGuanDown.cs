@@ -77,6 +77,10 @@ public class WeiGuanDown : MonoBehaviour
         if (m_AssetBundle == null)
         {
             Debug.Log("Failed to load AssetBundle!");
+            isDown = false;
+            Vuforia.CameraDevice.Instance.Init(Vuforia.CameraDevice.CameraDirection.CAMERA_BACK);
+            Vuforia.CameraDevice.Instance.Start();
+            Loading.SetActive(false);
             yield break;
         }
 
@@ -142,10 +146,7 @@ public class WeiGuanDown : MonoBehaviour
         instanceID += 1;
 
         Debug.Log("总共:" + data.Count + "--第"+instanceID+"-");
-        // The divisor is Count-1, so the bar reaches full one step early: with 5 entries, the
-        // fourth model gives 4 * 0.25 = 1. With a single entry this divides by zero and fillAmount
-        // gets infinity.
-        loadingImage.fillAmount = instanceID*(1f/ (data.Count-1));
+        loadingImage.fillAmount = instanceID*(1f/ data.Count);
 
         // The camera is only restarted here, after the last model, because Start stopped and
         // deinitialised it; if any load throws first, the camera stays off and the loading panel
@@ -388,10 +389,7 @@ public class WeiGuanDown : MonoBehaviour
 
     void CreatContentButton(string tmp)
     {
-        // All spaces are stripped before parsing, including spaces inside the button names and
-        // content text.
-        string tx1 = tmp.Replace(" ", string.Empty);
-        textData = JsonMapper.ToObject(tx1); 
+        textData = JsonMapper.ToObject(tmp); 
         if (textData.IsArray)
         {
             for (int i = 0; i < textData.Count; i++)

@@ -47,8 +47,9 @@ public class WindowsSetting : MonoBehaviour {
     private void CreatContentButton()
     {
         string tmp = LoadJsonFromFile(jsonContent);
-        string json = tmp.Replace(" ",string.Empty);
-        data = JsonMapper.ToObject(json);
+        if (tmp == null)
+            return;
+        data = JsonMapper.ToObject(tmp);
         if (data.IsArray)
         {
             for (int i = 0; i < data.Count;i++ )
@@ -72,6 +73,8 @@ public class WindowsSetting : MonoBehaviour {
     private void CreatAnimatorButton()
     {
         string tmp = LoadJsonFromFile(jsonAnimation);
+        if (tmp == null)
+            return;
         animatorData = JsonMapper.ToObject(tmp);
         if (animatorData.IsArray)
         {
@@ -172,6 +175,7 @@ public class WindowsSetting : MonoBehaviour {
 
         // 获取json字符串
         string jsonString = streamReader.ReadToEnd();
+        streamReader.Close();
         if (jsonString.Length > 0)
         {
             return jsonString;

@@ -14,6 +14,9 @@ public abstract class ArTest : PlayerTest
 
     protected const string Off = ",\"active\":false";
 
+    // What the user does once the first model is built, while the others still load.
+    protected Action<MonoBehaviour> WhileLoading;
+
     // A prefab: name, extra JSON members, children; A("clip:seconds", ...) is its animation.
     protected static string P(string name, string extra = "", params string[] children)
     {
@@ -53,6 +56,11 @@ public abstract class ArTest : PlayerTest
         Player.Frame();
         Assert.StartsWith("数据加载中:", ((Text)Get(t, "progressLabels")).text);
         Assert.False(Vuforia.CameraDevice.Instance.IsActive());
+        if (WhileLoading != null)
+        {
+            Assert.True(Player.RunUntil(() => Models(t).Count == 1));
+            WhileLoading(t);
+        }
         Assert.True(Player.RunUntil(() => !((GameObject)Get(t, "Loading")).activeSelf));
         Assert.InRange(Time.time - start, 0.5f * (names.Length - 1), 0.5f * names.Length); // one model each 0.5 s
         Assert.True(Vuforia.CameraDevice.Instance.IsActive());

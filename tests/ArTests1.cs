@@ -11,10 +11,12 @@ using Xunit;
 // A1–A6: the AR category scenes on a package of their own models; and the missing package for A1–A12.
 public class ArTests1 : ArTest
 {
-    // A1/A2: "run" from the animation button and from a tap, with the model's shot sound, back to idle in 2–4 s.
+    // A1/A2: "run" from the animation button and from a tap, with the model's shot sound, back to idle once the
+    // 2 s clip has played once or twice; a tap while models still load leaves the loading going.
     T Animals<T>() where T : MonoBehaviour
     {
-        T t = Build<T>("shotaudio", new[] { "wolf", "24huoshan" }, n => P(n, "", P("body", A("idle:9", "run:9")), P("label")));
+        WhileLoading = t => Tap(Models(t)[0].transform.GetChild(0));
+        T t = Build<T>("shotaudio", new[] { "wolf", "24huoshan" }, n => P(n, "", P("body", A("idle:9", "run:2")), P("label")));
         Found(t, 0);
         Animation body = Models(t)[0].transform.GetChild(0).GetComponent<Animation>();
         Transform anims = Field(t, "btnAnimatorParent");
@@ -145,7 +147,8 @@ public class ArTests1 : ArTest
         Close(t);
     }
 
-    // A missing package: each class of A1–A12 logs the failure and builds nothing; the loading page stays.
+    // A missing package: each class of A1–A12 logs the failure and builds nothing; the loading page closes and the
+    // camera runs again.
     [Fact]
     public void MissingPackage_BuildsNothing()
     {
@@ -158,7 +161,8 @@ public class ArTests1 : ArTest
             Player.Run(1);
             Assert.True(Logged("Failed to load AssetBundle!"), type.Name);
             Assert.Empty(Models(t));
-            Assert.True(((GameObject)Get(t, "Loading")).activeSelf);
+            Assert.False(((GameObject)Get(t, "Loading")).activeSelf, type.Name);
+            Assert.True(Vuforia.CameraDevice.Instance.IsActive(), type.Name);
         }
     }
 }

@@ -209,17 +209,18 @@ public class ArTests3 : PlayerTest
     public void A16_AnimalDown1()
     {
         string[] names = Enumerable.Range(0, 12).Select(i => "m" + i).ToArray();
-        File.WriteAllBytes(Path.Combine(Application.streamingAssetsPath, "yeshengdongwu.assetbundle"), Pack(names));
+        // On Android (the player's platform) the streaming assets path is a jar:file:// URL.
+        File.WriteAllBytes(Path.Combine(Root, "streaming", "yeshengdongwu.assetbundle"), Pack(names));
         AnimalDown1 s = Scene<AnimalDown1>();
         s.loadStart();
         Assert.True(Player.RunUntil(() => s.mainModels.Count == 12));
         Assert.Equal("数据分解中:", s.progressLabels.text);
         Assert.InRange(Time.time, 5.5f, 6.5f);
 
-        // Named after their entries, at 0.15 scale; x = index, and the row (z) goes up after models 0, 10, 20...
+        // Named after their entries, at 0.15 scale; x = index in a row of ten, and the row (z) goes up after models 0, 10, 20...
         Assert.Equal(names, s.mainModels.Select(m => m.name));
         Assert.Equal(new[] { 0f, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 2 }, s.mainModels.Select(m => m.transform.localPosition.z));
-        Assert.Equal(Enumerable.Range(0, 12).Select(i => (float)i), s.mainModels.Select(m => m.transform.localPosition.x));
+        Assert.Equal(Enumerable.Range(0, 12).Select(i => (float)(i % 10)), s.mainModels.Select(m => m.transform.localPosition.x));
         Assert.All(s.mainModels, m => Assert.Equal(0.15f, m.transform.localScale.x, 4));
         AnimalInfo info = s.mainModels[1].GetComponent<AnimalInfo>();
         Assert.Equal(("a1", "s1", "c1", "run"), (info.m_Clip.name, info.m_ShotClip.name, info.m_Content, info.animationClipName.Single()));
@@ -233,6 +234,7 @@ public class ArTests3 : PlayerTest
     [Fact]
     public void A17_WindowsSetting()
     {
+        Player.Platform = RuntimePlatform.IPhonePlayer; // streaming assets are plain files there
         string dir = Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "arjson")).FullName;
         File.WriteAllText(Path.Combine(dir, "wolf.json"), Q("[{'ButName':'Food','Content':'Meat'},{'ButName':'Home','Content':'Woods'}]"));
         File.WriteAllText(Path.Combine(dir, "wolfAnim.json"), Q("[{'ButName':'Run','Content':'run'}]"));
@@ -277,5 +279,13 @@ public class ArTests3 : PlayerTest
         Player.Sounds.Clear();
         s.PlaySound();
         Assert.Equal(new[] { "wolf" }, Player.Sounds);
+
+        // On Android the JSON files are inside the package, out of reach of file reads: no buttons, Start goes on.
+        Player.Platform = RuntimePlatform.Android;
+        WindowsSetting apk = Scene<WindowsSetting>(("jsonContent", "wolf.json"), ("jsonAnimation", "wolfAnim.json"), ("m_Animation", anim));
+        Player.Frame();
+        Assert.Empty(Texts(apk.btnParent));
+        Assert.Empty(Texts(apk.btnAnimatorParent));
+        Assert.False(apk.textObj.activeSelf);
     }
 }

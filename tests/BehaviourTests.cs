@@ -93,6 +93,13 @@ public class BehaviourTests : PlayerTest
         Assert.True(fish.transform.parent.GetComponent<AudioSource>().isPlaying);
         Assert.InRange(Until(() => !fish.isRot), 6f, 6.5f);   // the rest of the full turn
         AssertRotationOver(fish);
+
+        // At 14 fps a frame turns 3.5°, more than a degree: the turn still stops after one round.
+        fish.OnRotStart();
+        int frames = 0;
+        for (; frames < 120 && fish.isRot; frames++) Player.Frame(0.07f);
+        Assert.InRange(frames, 100, 104);
+        AssertRotationOver(fish);
     }
 
     [Fact]
@@ -267,6 +274,18 @@ public class BehaviourTests : PlayerTest
         one.enabled = false;   // stops the tweens where they are
         Player.Run(4);
         Assert.Equal(scale, other.transform.localScale);
+
+        // A model disabled midway stops its own tweens only.
+        GameObject[] pair = { Go("first"), Go("second") };
+        foreach (GameObject g in pair)
+        {
+            g.transform.localScale = Vector3.one * 0.1f;
+            g.AddComponent<StartModel>();
+        }
+        Player.Run(1);
+        pair[0].SetActive(false);
+        Player.Run(3.1f);
+        Assert.Equal(Vector3.one, pair[1].transform.localScale);
     }
 
     [Fact]
@@ -414,6 +433,7 @@ public class BehaviourTests : PlayerTest
         AssertNear(new Vector3(0, 40, 0), Turn(mesg, new Vector3(0, 70, 0)));
         AssertNear(new Vector3(0, -30, 0), Turn(mesg, new Vector3(0, 0, 0)));
         AssertNear(new Vector3(0, -40, 0), Turn(mesg, new Vector3(0, 350, 0)));   // past 0: unwrapped
+        AssertNear(new Vector3(0, 20, 0), Turn(ArCamera(new Vector3(0, 350, 0)), new Vector3(0, 10, 0)));   // past 360 too
     }
 
     [Fact]
@@ -426,6 +446,8 @@ public class BehaviourTests : PlayerTest
             AssertNear(new Vector3(expected, 0, 0), Turn(mesg, new Vector3(angle, 0, 0)));
             AssertNear(new Vector3(0, 0, expected), Turn(mesg, new Vector3(0, 0, angle)));
         }
+        AssertNear(new Vector3(20, 0, 0), Turn(ArCamera(new Vector3(350, 0, 0), 30), new Vector3(10, 0, 0)));   // past 360
+        AssertNear(new Vector3(0, 0, 20), Turn(ArCamera(new Vector3(0, 0, 350), 30), new Vector3(0, 0, 10)));
     }
 
     [Fact]

@@ -133,7 +133,9 @@ public abstract class PlayerTest : IDisposable
         File.WriteAllBytes(path, Bundle((name + ".wav", Wav(seconds))));
         AssetBundleCreateRequest request = AssetBundle.LoadFromFileAsync(path);
         Player.RunUntil(() => request.isDone);
-        return request.assetBundle.LoadAsset(name) as AudioClip;
+        AudioClip clip = request.assetBundle.LoadAsset(name) as AudioClip;
+        request.assetBundle.Unload(false); // the same clip can be loaded again
+        return clip;
     }
 
     protected static void Click(GameObject button) { button.GetComponent<Button>().onClick.Invoke(); }

@@ -373,14 +373,30 @@ public class MenuTests : PlayerTest
 
         center.LoadAsset(url, "box.assetbundle", "assetbundle");
         Assert.Same(got[3], got[4]);
+
+        // Two loads in flight at once: each hands on its own download.
+        center.LoadAsset(url, "notes.txt", "text");
+        center.LoadAsset(url, "hit.wav", "audio");
+        Assert.True(Player.RunUntil(() => got.Count == 7));
+        Assert.Contains("你好", got.Skip(5));
+        Assert.Single(got.Skip(5).OfType<AudioClip>());
     }
 
     [Fact]
-    public void M9_UnknownType()
+    public void M9_UnknownType_And_FailedDownload()
     {
-        var (center, _, url) = Center();
+        var (center, got, url) = Center();
         center.LoadAsset(url, "notes.txt", "xml");
         Assert.True(Player.RunUntil(() => Logged("资源加载类型错误:xml")));
+
+        // A failed download hands on nothing, saves nothing and deletes no saved file.
+        string[] saved = Directory.GetFiles(Application.persistentDataPath);
+        int n = got.Count;
+        center.LoadAsset(url, "missing.txt", "text");
+        Assert.True(Player.RunUntil(() => Logged("资源加载出错:404")));
+        Player.Frame();
+        Assert.Equal(n, got.Count);
+        Assert.Equal(saved, Directory.GetFiles(Application.persistentDataPath));
     }
 
     [Fact]
@@ -393,6 +409,8 @@ public class MenuTests : PlayerTest
         Find("loader").GetComponent<LoadAB>().ClickAnimal();
         Assert.True(Player.RunUntil(() => Player.Roots.Any(r => r.name == "wolf(Clone)")));
         Assert.Equal("LoadAB", Player.Scene);
+        Find("loader").GetComponent<LoadAB>().ClickAnimal();   // again, from the cache
+        Assert.True(Player.RunUntil(() => Player.Roots.Count(r => r.name == "wolf(Clone)") == 2));
         string version = Directory.GetFiles(Path.Combine(Application.temporaryCachePath, "WWW"), "*.version").Single();
         Assert.Equal("3", File.ReadAllText(version));
     }

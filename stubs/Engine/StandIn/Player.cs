@@ -40,7 +40,7 @@ namespace StandIn
             Platform = RuntimePlatform.Android;
             Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(root, "persistent")).FullName;
-            Application.streamingAssetsPath = Directory.CreateDirectory(Path.Combine(root, "streaming")).FullName;
+            Application.streamingFolder = Directory.CreateDirectory(Path.Combine(root, "streaming")).FullName;
             Application.temporaryCachePath = Directory.CreateDirectory(Path.Combine(root, "cache")).FullName;
         }
 

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 
@@ -19,6 +20,10 @@ namespace UnityEngine
         // asset name -> (extension, bytes); null once unloaded
         Dictionary<string, KeyValuePair<string, byte[]>> m_Entries;
         readonly Dictionary<string, Object> m_Loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        // The loaded bundles by their content: as in the engine, a bundle whose files are already loaded does not
+        // load again until that one is unloaded.
+        internal static readonly Dictionary<string, AssetBundle> loaded = new Dictionary<string, AssetBundle>();
+        string m_Key;
 
         AssetBundle(Dictionary<string, KeyValuePair<string, byte[]>> entries) { m_Entries = entries; }
 
@@ -45,12 +50,19 @@ namespace UnityEngine
             if (unloadAllLoadedObjects) foreach (Object asset in m_Loaded.Values) if (asset != null) Engine.DestroyNow(asset);
             m_Entries = null;
             m_Loaded.Clear();
+            loaded.Remove(m_Key);
             destroyed = true;
         }
 
         // A bundle from the bytes of a zip archive; null when they are not one.
         internal static AssetBundle FromBytes(byte[] bytes)
         {
+            string key = Convert.ToHexString(SHA256.HashData(bytes));
+            if (loaded.ContainsKey(key))
+            {
+                Debug.LogError("The AssetBundle can't be loaded because another AssetBundle with the same files is already loaded.");
+                return null;
+            }
             var entries = new Dictionary<string, KeyValuePair<string, byte[]>>(StringComparer.OrdinalIgnoreCase);
             try
             {
@@ -65,7 +77,7 @@ namespace UnityEngine
                     }
             }
             catch (InvalidDataException) { return null; }
-            return new AssetBundle(entries);
+            return loaded[key] = new AssetBundle(entries) { m_Key = key };
         }
 
         static Object Make(string name, string extension, byte[] data)

@@ -15,7 +15,12 @@ namespace UnityEngine
     public static class Application
     {
         public static string persistentDataPath { get; internal set; }
-        public static string streamingAssetsPath { get; internal set; }
+        internal static string streamingFolder;
+        // On Android the streaming assets sit inside the package: a jar:file:// URL that only WWW reads, no file path.
+        public static string streamingAssetsPath
+        {
+            get { return platform == RuntimePlatform.Android ? "jar:file://" + streamingFolder : streamingFolder; }
+        }
         public static string temporaryCachePath { get; internal set; }
         public static RuntimePlatform platform { get; internal set; }
         public static NetworkReachability internetReachability { get; internal set; }

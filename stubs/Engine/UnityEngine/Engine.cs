@@ -182,6 +182,7 @@ namespace UnityEngine
             objects.Clear();
             coroutines.Clear();
             pendingDestroy.Clear();
+            AssetBundle.loaded.Clear();
             Time.time = Time.deltaTime = 0;
             Time.frameCount = 0;
         }

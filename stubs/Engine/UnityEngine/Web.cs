@@ -115,5 +115,8 @@ namespace UnityEngine
             }
         }
 
+        // Frees the downloaded data; an asset bundle already taken from it stays loaded.
+        public void Dispose() { m_Bytes = null; }
+
     }
 }

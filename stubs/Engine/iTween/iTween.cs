@@ -30,10 +30,10 @@ public class iTween : MonoBehaviour
     public static void RotateTo(GameObject target, Hashtable args) { Launch(target, args, "rotation"); }
     public static void MoveTo(GameObject target, Hashtable args) { Launch(target, args, "position"); }
 
-    // Every running tween stops now and is destroyed at the end of the frame.
-    public static void Stop()
+    // Every tween running on target stops now and is destroyed at the end of the frame.
+    public static void Stop(GameObject target)
     {
-        foreach (iTween tween in running.ToArray())
+        foreach (iTween tween in running.FindAll(t => t.gameObject == target))
         {
             tween.enabled = false;
             Destroy(tween);
