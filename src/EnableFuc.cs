@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class EnableFuc : MonoBehaviour {
 
-	public EnableFuc () {
-	
-	}
-	
 	void OnEnable () {
         GetComponent<Animation>().CrossFade("idle");
 	}

@@ -8,11 +8,6 @@ public class LoadAB : MonoBehaviour
     private bool isDown; //是否下载  
     AssetBundle m_AssetBundle;
 
-    public LoadAB()
-    {
-
-    }
-
     public void ClickAnimal()
     {
         StartCoroutine("WT");

@@ -1,9 +1,6 @@
 using UnityEngine;
 
 public class OneScale : MonoBehaviour {
-	public OneScale () {
-	
-	}
     public void OnEnable()
     {
     }
