@@ -138,7 +138,7 @@ public class AnQuanDown : MonoBehaviour
     IEnumerator WaitAndPrint()
     {
         GameObject obj = m_AssetBundle.LoadAsset(data[instanceID]["name"].ToString()) as GameObject;
-        GameObject tempobj = Instantiate(obj) as GameObject;
+        GameObject tempobj = Instantiate(obj);
         // The instance takes its bundle name, dropping Unity's "(Clone)" suffix. On_SimpleTap
         // compares names such as "4xiaofangshuan" against this.
         tempobj.name = data[instanceID]["name"].ToString();
@@ -221,7 +221,7 @@ public class AnQuanDown : MonoBehaviour
                 {
                     m_ShotAudio.PlayOneShot(gesture.pickedObject.transform.GetComponent<TrafficInfo>().m_ShotClip);
                 }
-                GameObject boom = Instantiate(Boom) as GameObject;
+                GameObject boom = Instantiate(Boom);
                 boom.transform.position=new  Vector3(gesture.pickedObject.transform.position.x, 0,gesture.pickedObject.transform.position.z);
 
             }
@@ -240,7 +240,7 @@ public class AnQuanDown : MonoBehaviour
             }
             else if (gesture.pickedObject.name== "8shandian")
             {
-                GameObject boom2 = Instantiate(BoomObj) as GameObject;
+                GameObject boom2 = Instantiate(BoomObj);
                 boom2.transform.position = new Vector3(gesture.pickedObject.transform.position.x, 0, gesture.pickedObject.transform.position.z);
             }
         }
@@ -309,7 +309,7 @@ public class AnQuanDown : MonoBehaviour
 
             for (int i = 0; i < textData.Count; i++)
             {
-                GameObject tp = Instantiate(btnObj) as GameObject;
+                GameObject tp = Instantiate(btnObj);
                 tp.name = "btn" + i;
 
                 tp.transform.SetParent(btnParent.transform);

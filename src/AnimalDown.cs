@@ -279,7 +279,7 @@ public class AnimalDown : MonoBehaviour
             {
                 if (Boom != null)
                 {
-                    GameObject temp = (GameObject)Instantiate(Boom);
+                    GameObject temp = Instantiate(Boom);
                     temp.transform.position = gesture.pickedObject.transform.GetChild(0).position;
                     gesture.pickedObject.GetComponent<AudioSource>().PlayOneShot(gesture.pickedObject.GetComponent<AnimalInfo>().m_ShotClip);
                 }

@@ -146,7 +146,7 @@ public class PlantDown : MonoBehaviour {
 
         GameObject obj = testObj as GameObject;
 
-        GameObject tempobj = Instantiate (obj)as GameObject;
+        GameObject tempobj = Instantiate (obj);
 
         tempobj.transform.parent = ModelParent [instanceID];
         tempobj.transform.localPosition = Vector3.zero;
@@ -172,7 +172,7 @@ public class PlantDown : MonoBehaviour {
 
         instanceID++;
         Debug.Log ("总共:" + data.Count + "--第" + instanceID + "-");
-        loadingImage.fillAmount = (float)instanceID * (1.0f / (float)data.Count);
+        loadingImage.fillAmount = instanceID * (1.0f / data.Count);
         if (instanceID == data.Count) {
 
             // This coroutine instance ends here anyway; the call only keeps a queued restart from
@@ -207,7 +207,7 @@ public class PlantDown : MonoBehaviour {
 
                 GameObject obj = testObj as GameObject;
 
-                GameObject tempobj = Instantiate (obj)as GameObject;
+                GameObject tempobj = Instantiate (obj);
 
                 tempobj.transform.parent = ModelParent [a];
                 tempobj.transform.localPosition = Vector3.zero;
@@ -374,7 +374,7 @@ public class PlantDown : MonoBehaviour {
 
             for (int a = 0; a < textData.Count; a++) {
 
-                GameObject btnObj = Instantiate (this.btnObj) as GameObject;
+                GameObject btnObj = Instantiate (this.btnObj);
 
                 btnObj.name = "btn" + a;
 

@@ -133,7 +133,7 @@ public class ShengHuoDown : MonoBehaviour {
 
 		GameObject obj = testObj as GameObject;
 
-		GameObject tempobj = Instantiate (obj)as GameObject;
+		GameObject tempobj = Instantiate (obj);
 
 		tempobj.transform.parent = ModelParent [instanceID];
 		tempobj.transform.localPosition = Vector3.zero;
@@ -156,7 +156,7 @@ public class ShengHuoDown : MonoBehaviour {
 
 		instanceID++;
 		Debug.Log ("总共:" + data.Count + "--第" + instanceID + "-");
-		loadingImage.fillAmount = (float)instanceID * (1.0f / (float)data.Count);
+		loadingImage.fillAmount = instanceID * (1.0f / data.Count);
 		if (instanceID == data.Count) {
 
 			StopCoroutine ("WaitAndPrint");
@@ -185,7 +185,7 @@ public class ShengHuoDown : MonoBehaviour {
 
 				GameObject obj = testObj as GameObject;
 
-				GameObject tempobj = Instantiate (obj)as GameObject;
+				GameObject tempobj = Instantiate (obj);
 
 				tempobj.transform.parent = ModelParent [a];
 				tempobj.transform.localPosition = Vector3.zero;
@@ -340,7 +340,7 @@ public class ShengHuoDown : MonoBehaviour {
 
 			for (int a = 0; a < textData.Count; a++) {
 
-				GameObject btnObj = Instantiate (this.btnObj) as GameObject;
+				GameObject btnObj = Instantiate (this.btnObj);
 
 				btnObj.name = "btn" + a;
 

@@ -145,7 +145,7 @@ public class SportDown : MonoBehaviour
     IEnumerator WaitAndPrint()
     {
         GameObject obj = m_AssetBundle.LoadAsset(data[instanceID]["name"].ToString()) as GameObject;
-        GameObject tempobj = Instantiate(obj) as GameObject;
+        GameObject tempobj = Instantiate(obj);
         // Setting parent directly keeps the world transform, but the local values are reset
         // straight after. The model's scale of 0.05 matches the scale GetModelMssage restores.
         tempobj.transform.parent = ModelParent[instanceID];
@@ -200,7 +200,7 @@ public class SportDown : MonoBehaviour
                 Debug.Log(data[i]["name"].ToString());
 
                 GameObject obj = m_AssetBundle.LoadAsset(data[i]["name"].ToString()) as GameObject;
-                GameObject tempobj = Instantiate(obj) as GameObject;
+                GameObject tempobj = Instantiate(obj);
 
                 tempobj.transform.parent = ModelParent[i];
                 tempobj.transform.localPosition = Vector3.zero;
@@ -361,7 +361,7 @@ public class SportDown : MonoBehaviour
 
             for (int i = 0; i < textData.Count; i++)
             {
-                GameObject tp = Instantiate(btnObj) as GameObject;
+                GameObject tp = Instantiate(btnObj);
                 tp.name = "btn" + i;
 
                 tp.transform.SetParent(btnParent.transform);

@@ -137,7 +137,7 @@ public class StartInfoSea1 : MonoBehaviour {
             {
                 Debug.Log(data[i]["name"].ToString());
                 GameObject model =  m_AssetBundle.LoadAsset(data[i]["name"].ToString()) as GameObject;
-                GameObject modelObj = (GameObject)Instantiate(model);
+                GameObject modelObj = Instantiate(model);
                 modelObj.transform.parent = ModelParent[i];
                 modelObj.transform.localPosition = Vector3.zero;
                 modelObj.AddComponent<SeftInfo>();
@@ -242,7 +242,7 @@ public class StartInfoSea1 : MonoBehaviour {
         {
             for (int i = 0; i < textData.Count; i++)
             {
-                GameObject tp = (GameObject) Instantiate(btnObj);
+                GameObject tp = Instantiate(btnObj);
                 tp.name = "btn" + i;
                 tp.transform.SetParent(btnParent.transform);
                 tp.transform.localScale = Vector3.one;
@@ -286,7 +286,7 @@ public class StartInfoSea1 : MonoBehaviour {
         {
             for (int i = 0; i < animatorData.Count; i++)
             {
-                GameObject tp = (GameObject)Instantiate(btnObj);
+                GameObject tp = Instantiate(btnObj);
                 tp.name = "btn" + i;
                 tp.transform.SetParent(btnAnimatorParent.transform);
                 tp.transform.localScale = Vector3.one;

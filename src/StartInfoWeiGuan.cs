@@ -129,7 +129,7 @@ public class StartInfoWeiGuan : MonoBehaviour
                 }
             }
         }
-        SeftInfo sf = (SeftInfo)mainModels[id].GetComponent<SeftInfo>();
+        SeftInfo sf = mainModels[id].GetComponent<SeftInfo>();
         Model = mainModels[id].transform.GetChild(1).gameObject;
         m_Audio.clip = sf.m_AnimalClip;
         if (!m_Audio.isPlaying)

@@ -112,7 +112,7 @@ public class TrafficDown : MonoBehaviour
     {
         GameObject obj = m_AssetBundle.LoadAsset(data[instanceID]["name"].ToString()) as GameObject;
         //实例化主模型
-        var tempobj = Instantiate(obj) as GameObject;
+        var tempobj = Instantiate(obj);
         tempobj.name = data[instanceID]["name"].ToString();
         //放进控制器
         #region 添透明控制器
@@ -451,7 +451,7 @@ public class TrafficDown : MonoBehaviour
         {
             for (int i = 0; i < textData.Count; i++)
             {
-                GameObject tempobj = Instantiate(btnObj) as GameObject;
+                GameObject tempobj = Instantiate(btnObj);
                 tempobj.name = "btn"+i;
                
                 tempobj.transform.SetParent(btnParent.transform);

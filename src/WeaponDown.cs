@@ -144,7 +144,7 @@ public class WeaponDown : MonoBehaviour {
     {
         GameObject obj = m_AssetBundle.LoadAsset(data[instanceID]["name"].ToString()) as GameObject;
 
-        GameObject tempobj = Instantiate(obj) as GameObject;
+        GameObject tempobj = Instantiate(obj);
 
         tempobj.name = data[instanceID]["name"].ToString();
 
@@ -417,7 +417,7 @@ public class WeaponDown : MonoBehaviour {
         {
             for (int i = 0; i < textData.Count; i++)
             {
-                GameObject tempbtn = Instantiate(btnObj) as GameObject;
+                GameObject tempbtn = Instantiate(btnObj);
 
                 tempbtn.name = "btn" + i;
 

@@ -54,7 +54,7 @@ public class WindowsSetting : MonoBehaviour {
         {
             for (int i = 0; i < data.Count;i++ )
             {
-                GameObject tp = GameObject.Instantiate(btnObj) as GameObject ;
+                GameObject tp = GameObject.Instantiate(btnObj);
                 tp.name = "btn" + i;
                 tp.GetComponent<id>().index = i; 
                 tp.transform.SetParent(btnParent.transform); 
@@ -80,7 +80,7 @@ public class WindowsSetting : MonoBehaviour {
         {
             for (int i = 0; i < animatorData.Count; i++)
             {
-                GameObject tp = GameObject.Instantiate(btnObj) as GameObject;
+                GameObject tp = GameObject.Instantiate(btnObj);
                 tp.name = "btn" + i;
                 tp.GetComponent<id>().index = i;
                 tp.transform.SetParent(btnAnimatorParent.transform);
