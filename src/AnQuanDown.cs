@@ -159,10 +159,8 @@ public class AnQuanDown : MonoBehaviour
         }
         // contentjson names a text asset. Its text is copied onto textstr now because the bundle
         // is unloaded after the last model.
-        UnityEngine.Object obj5 = m_AssetBundle.LoadAsset(tempobj.GetComponent<TrafficInfo>().m_Content);
-        string str = obj5.ToString();
-        textstr t = tempobj.AddComponent<textstr>();
-        t.text = str;
+        UnityEngine.Object contentAsset = m_AssetBundle.LoadAsset(tempobj.GetComponent<TrafficInfo>().m_Content);
+        tempobj.AddComponent<textstr>().text = contentAsset.ToString();
         tempobj.AddComponent<AudioSource>();
 
         mainModels.Add(tempobj);

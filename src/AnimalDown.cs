@@ -99,8 +99,8 @@ public class AnimalDown : MonoBehaviour
         // The bundle must contain a text asset named "info" holding a JSON array with one entry
         // per model; each entry is read for "name", "contentjson", "animator", "audio" and
         // "shotaudio".
-        var tt = m_AssetBundle.LoadAsset("info");//读取info
-        string intro = tt.ToString();
+        var infoAsset = m_AssetBundle.LoadAsset("info");//读取info
+        string intro = infoAsset.ToString();
         data = JsonMapper.ToObject(intro);
         progressLabels.text = "数据分解中:";
         // If info is not an array, no model is created and the camera started in WaitAndPrint
@@ -140,8 +140,8 @@ public class AnimalDown : MonoBehaviour
         if (data[instanceID]["animator"].ToString().Length > 1)
         {
             tempobj.GetComponent<AnimalInfo>().m_AnimalIntro = data[instanceID]["animator"].ToString();
-            var ttt = m_AssetBundle.LoadAsset(data[instanceID]["animator"].ToString());
-            string intro = ttt.ToString();
+            var animatorAsset = m_AssetBundle.LoadAsset(data[instanceID]["animator"].ToString());
+            string intro = animatorAsset.ToString();
             // The raw animator JSON is kept on the model so GetModelMssage can build the action
             // buttons later, after the bundle has been unloaded.
             tempobj.AddComponent<animatorstr>().text = intro;
@@ -164,9 +164,8 @@ public class AnimalDown : MonoBehaviour
         }
         // The content JSON is stored as text for the same reason; it is loaded after the other
         // assets while the bundle is still open.
-        var ttts = m_AssetBundle.LoadAsset(tempobj.GetComponent<AnimalInfo>().m_Content);//加载json数据
-        var temp = ttts.ToString();//string
-        tempobj.AddComponent<textstr>().text = temp;
+        var contentAsset = m_AssetBundle.LoadAsset(tempobj.GetComponent<AnimalInfo>().m_Content);//加载json数据
+        tempobj.AddComponent<textstr>().text = contentAsset.ToString();
         tempobj.AddComponent<AudioSource>();
         mainModels.Add(tempobj);
         instanceID++;
@@ -216,8 +215,8 @@ public class AnimalDown : MonoBehaviour
                 if (data[i]["animator"].ToString().Length > 1)
                 {
                     tempobj.GetComponent<AnimalInfo>().m_AnimalIntro = data[i]["animator"].ToString();
-                    var tt = m_AssetBundle.LoadAsset(data[i]["animator"].ToString());
-                    string intro = tt.ToString();
+                    var animatorAsset = m_AssetBundle.LoadAsset(data[i]["animator"].ToString());
+                    string intro = animatorAsset.ToString();
                     animatorData = JsonMapper.ToObject(intro);
                     if (animatorData.IsArray)
                     {

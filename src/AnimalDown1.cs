@@ -67,8 +67,8 @@ public class AnimalDown1 : MonoBehaviour
         {
             isDown = false;
             m_AssetBundle = www.assetBundle;//获取AssetBundle资源内容对象，使用资源之前一定要确保该对象存在
-            var tt = m_AssetBundle.LoadAsset("info");//读取info
-            string intro = tt.ToString();
+            var infoAsset = m_AssetBundle.LoadAsset("info");//读取info
+            string intro = infoAsset.ToString();
             data = JsonMapper.ToObject(intro);
             progressLabels.text = "数据分解中:";
             if (data.IsArray)
@@ -102,8 +102,8 @@ public class AnimalDown1 : MonoBehaviour
         if (data[instanceID]["animator"].ToString().Length > 1)
         {
             tempobj.GetComponent<AnimalInfo>().m_AnimalIntro = data[instanceID]["animator"].ToString();
-            var ttt = m_AssetBundle.LoadAsset(data[instanceID]["animator"].ToString());
-            string intro = ttt.ToString();
+            var animatorAsset = m_AssetBundle.LoadAsset(data[instanceID]["animator"].ToString());
+            string intro = animatorAsset.ToString();
             animatorData = JsonMapper.ToObject(intro);
             if (animatorData.IsArray)
             {

@@ -143,8 +143,8 @@ public class AnimalDown2 : MonoBehaviour {
         if (data[instanceID]["animator"].ToString().Length > 1)
         {
             tempobj.GetComponent<AnimalInfo>().m_AnimalIntro = data[instanceID]["animator"].ToString();
-            var anim = m_AssetBundle.LoadAsset(data[instanceID]["animator"].ToString());
-            var tmp = anim.ToString();
+            var animatorAsset = m_AssetBundle.LoadAsset(data[instanceID]["animator"].ToString());
+            var tmp = animatorAsset.ToString();
             animatorData = JsonMapper.ToObject(tmp);
             if (animatorData.IsArray)
             {
@@ -217,8 +217,8 @@ public class AnimalDown2 : MonoBehaviour {
                 if (data[i]["animator"].ToString().Length > 1)
                 {
                     tempobj.GetComponent<AnimalInfo>().m_AnimalIntro = data[i]["animator"].ToString();
-                    var anim = m_AssetBundle.LoadAsset(data[i]["animator"].ToString());
-                    var tmp = anim.ToString();
+                    var animatorAsset = m_AssetBundle.LoadAsset(data[i]["animator"].ToString());
+                    var tmp = animatorAsset.ToString();
                     animatorData = JsonMapper.ToObject(tmp);
                     if (animatorData.IsArray)
                     {
@@ -377,15 +377,15 @@ public class AnimalDown2 : MonoBehaviour {
         }
         if (info.m_AnimalIntro != null && info.m_AnimalIntro.Length > 1)
         {
-            var anim = m_AssetBundle.LoadAsset(info.m_AnimalIntro);
-            var tmp = anim.ToString();
+            var animatorAsset = m_AssetBundle.LoadAsset(info.m_AnimalIntro);
+            var tmp = animatorAsset.ToString();
             print(tmp);
             CreatAnimatorButton(tmp);
         }
-        var text = m_AssetBundle.LoadAsset(info.m_Content);
-        var co = text.ToString();
-        print(co);
-        CreatContentButton(co);
+        var contentAsset = m_AssetBundle.LoadAsset(info.m_Content);
+        var content = contentAsset.ToString();
+        print(content);
+        CreatContentButton(content);
     }
     void CreatAnimatorButton(string tmp)
     {

@@ -97,8 +97,8 @@ public class BuildingDown : MonoBehaviour
             Loading.SetActive(false);
             yield break;
         }
-        Object files = m_AssetBundle.LoadAsset("info");
-        string intro = files.ToString();
+        Object infoAsset = m_AssetBundle.LoadAsset("info");
+        string intro = infoAsset.ToString();
         data = JsonMapper.ToObject(intro);
         progressLabels.text = "数据分解中:";
         if (data.IsArray)
@@ -124,8 +124,8 @@ public class BuildingDown : MonoBehaviour
         {
             tempobj.GetComponent<PlantInfo>().m_Clip = m_AssetBundle.LoadAsset(data[instanceID]["audio"].ToString()) as AudioClip;
         }
-        Object files = m_AssetBundle.LoadAsset(tempobj.GetComponent<PlantInfo>().m_Content);
-        tempobj.AddComponent<textstr>().text = files.ToString();
+        Object contentAsset = m_AssetBundle.LoadAsset(tempobj.GetComponent<PlantInfo>().m_Content);
+        tempobj.AddComponent<textstr>().text = contentAsset.ToString();
         // Each model gets its own AudioSource, which ModelLost and GetModelMssage stop if it is
         // playing.
         tempobj.AddComponent<AudioSource>();
@@ -255,10 +255,10 @@ public class BuildingDown : MonoBehaviour
         {
             mainModels[id].GetComponent<AudioSource>().Stop();
         }
-        PlantInfo plantmainfo = mainModels[id].GetComponent<PlantInfo>();
-        if (plantmainfo.m_Clip != null)
+        PlantInfo plantInfo = mainModels[id].GetComponent<PlantInfo>();
+        if (plantInfo.m_Clip != null)
         {
-            m_Audio.clip = plantmainfo.m_Clip;
+            m_Audio.clip = plantInfo.m_Clip;
 
             if (!m_Audio.isPlaying)
             {

@@ -113,8 +113,8 @@ public class CosmosDown : MonoBehaviour
         }
         // The "info" asset holds a JSON array, one entry per model, with name, contentjson, audio
         // and shotaudio keys.
-        Object files = m_AssetBundle.LoadAsset("info");
-        string intro = files.ToString();
+        Object infoAsset = m_AssetBundle.LoadAsset("info");
+        string intro = infoAsset.ToString();
         data = JsonMapper.ToObject(intro);
         progressLabels.text = "数据分解中:";
        
@@ -155,8 +155,8 @@ public class CosmosDown : MonoBehaviour
         }
         // contentjson names a text asset in the bundle; its text is kept on the model for building
         // the topic buttons later.
-        Object files = m_AssetBundle.LoadAsset(tempobj.GetComponent<CosmosInfo>().m_Content);
-        tempobj.AddComponent<textstr>().text = files.ToString();
+        Object contentAsset = m_AssetBundle.LoadAsset(tempobj.GetComponent<CosmosInfo>().m_Content);
+        tempobj.AddComponent<textstr>().text = contentAsset.ToString();
        
         mainModels.Add(tempobj);
         instanceID++;
@@ -338,10 +338,10 @@ public class CosmosDown : MonoBehaviour
             mainModels[id].transform.GetChild(0).transform.localRotation = Quaternion.Euler(Vector3.zero);
             mainModels[id].transform.GetChild(0).GetComponent<Animation>().CrossFade("up");
         }
-        CosmosInfo plantmainfo = mainModels[id].GetComponent<CosmosInfo>();
-        if (plantmainfo.m_Clip != null)
+        CosmosInfo cosmosInfo = mainModels[id].GetComponent<CosmosInfo>();
+        if (cosmosInfo.m_Clip != null)
         { 
-            m_Audio.clip = plantmainfo.m_Clip;
+            m_Audio.clip = cosmosInfo.m_Clip;
 
             // Stopping before playing restarts the narration from the beginning, even when the
             // same clip is already playing.

@@ -122,8 +122,8 @@ public class PlantDown : MonoBehaviour {
         }
         // The "info" asset holds a JSON array with one entry per model, each giving name,
         // contentjson and audio.
-        Object testObj = m_AssetBundle.LoadAsset ("info");
-        string intro = testObj.ToString ();
+        Object infoAsset = m_AssetBundle.LoadAsset ("info");
+        string intro = infoAsset.ToString ();
         data = JsonMapper.ToObject (intro);
 
         progressLabels.text = "数据分解中:";
@@ -142,9 +142,7 @@ public class PlantDown : MonoBehaviour {
     {
         // instanceID is both the JSON index and the ModelParent slot, so data may hold at most as
         // many entries as ModelParent has slots (10 by default).
-        Object testObj = m_AssetBundle.LoadAsset (data [instanceID] ["name"].ToString ());
-
-        GameObject obj = testObj as GameObject;
+        GameObject obj = m_AssetBundle.LoadAsset (data [instanceID] ["name"].ToString ()) as GameObject;
 
         GameObject tempobj = Instantiate (obj);
 
@@ -162,8 +160,8 @@ public class PlantDown : MonoBehaviour {
         }
         // m_Content is the name of a second text asset in the bundle, and its text becomes the
         // button list shown on recognition.
-        Object t = m_AssetBundle.LoadAsset (tempobj.GetComponent<PlantInfo> ().m_Content);
-        tempobj.AddComponent<textstr> ().text = t.ToString ();
+        Object contentAsset = m_AssetBundle.LoadAsset (tempobj.GetComponent<PlantInfo> ().m_Content);
+        tempobj.AddComponent<textstr> ().text = contentAsset.ToString ();
 
         tempobj.AddComponent<AudioSource> ();
 
@@ -203,9 +201,7 @@ public class PlantDown : MonoBehaviour {
             for (int a = 0; a < data.Count; a++) {
                 Debug.Log (data [a] ["name"].ToString ());
 
-                Object testObj = m_AssetBundle.LoadAsset (data [a] ["name"].ToString ());
-
-                GameObject obj = testObj as GameObject;
+                GameObject obj = m_AssetBundle.LoadAsset (data [a] ["name"].ToString ()) as GameObject;
 
                 GameObject tempobj = Instantiate (obj);
 
@@ -275,9 +271,9 @@ public class PlantDown : MonoBehaviour {
             }
 
             // Upper bound 4 is exclusive, giving 0..3.
-            int tempScene = UnityEngine.Random.Range (0, 4);
+            int skyIndex = UnityEngine.Random.Range (0, 4);
 
-            Debug.Log (gesture.pickedObject.name + "---" + tempScene);
+            Debug.Log (gesture.pickedObject.name + "---" + skyIndex);
 
             foreach (GameObject obj in skyObjs) {
                 if (obj.activeSelf) {
@@ -287,13 +283,13 @@ public class PlantDown : MonoBehaviour {
 
             // All effects were just hidden, so this check always passes and the chosen effect is
             // always shown.
-            if (!skyObjs [tempScene].activeSelf) {
-                skyObjs [tempScene].SetActive (true);
+            if (!skyObjs [skyIndex].activeSelf) {
+                skyObjs [skyIndex].SetActive (true);
                 // Only x and z follow the tapped model; the effect keeps its own height.
-                skyObjs [tempScene].transform.position = new Vector3 (gesture.pickedObject.transform.position.x, skyObjs [tempScene].transform.position.y, gesture.pickedObject.transform.position.z);
+                skyObjs [skyIndex].transform.position = new Vector3 (gesture.pickedObject.transform.position.x, skyObjs [skyIndex].transform.position.y, gesture.pickedObject.transform.position.z);
 
                 if (gesture.pickedObject.GetComponent<AudioSource> () != null) {
-                    gesture.pickedObject.GetComponent<AudioSource> ().clip = skyClips [tempScene];
+                    gesture.pickedObject.GetComponent<AudioSource> ().clip = skyClips [skyIndex];
                     gesture.pickedObject.GetComponent<AudioSource> ().Play ();
                 }
 
@@ -336,9 +332,9 @@ public class PlantDown : MonoBehaviour {
             }
         }
 
-        PlantInfo tt = mainModels [id].GetComponent<PlantInfo> ();
-        if (tt.m_Clip != null) {
-            m_Audio.clip = tt.m_Clip;
+        PlantInfo plantInfo = mainModels [id].GetComponent<PlantInfo> ();
+        if (plantInfo.m_Clip != null) {
+            m_Audio.clip = plantInfo.m_Clip;
             // Stopping first makes the narration restart from the beginning when a card is seen
             // again.
             if (!m_Audio.isPlaying) {

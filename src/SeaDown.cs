@@ -177,10 +177,10 @@ public class SeaDown : MonoBehaviour
 
         // contentjson names a text asset in the bundle whose contents become the button list for
         // this model.
-        UnityEngine.Object textsss = m_AssetBundle.LoadAsset(tempobj.GetComponent<SeaInfo>().m_Content);
+        UnityEngine.Object contentAsset = m_AssetBundle.LoadAsset(tempobj.GetComponent<SeaInfo>().m_Content);
 
 
-        tempobj.AddComponent<textstr>().text = textsss.ToString();
+        tempobj.AddComponent<textstr>().text = contentAsset.ToString();
 
         tempobj.AddComponent<AudioSource>();
 

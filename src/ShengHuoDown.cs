@@ -115,8 +115,8 @@ public class ShengHuoDown : MonoBehaviour {
 			Loading.SetActive (false);
 			yield break;
 		}
-		Object testObj = m_AssetBundle.LoadAsset ("info");
-		string intro = testObj.ToString ();
+		Object infoAsset = m_AssetBundle.LoadAsset ("info");
+		string intro = infoAsset.ToString ();
 		data = JsonMapper.ToObject (intro);
 
 		progressLabels.text = "数据分解中:";
@@ -129,9 +129,7 @@ public class ShengHuoDown : MonoBehaviour {
 
 	IEnumerator WaitAndPrint ()
 	{
-		Object testObj = m_AssetBundle.LoadAsset (data [instanceID] ["name"].ToString ());
-
-		GameObject obj = testObj as GameObject;
+		GameObject obj = m_AssetBundle.LoadAsset (data [instanceID] ["name"].ToString ()) as GameObject;
 
 		GameObject tempobj = Instantiate (obj);
 
@@ -146,8 +144,8 @@ public class ShengHuoDown : MonoBehaviour {
 		if (data [instanceID] ["audio"].ToString ().Length > 1) {
 			tempobj.GetComponent<PlantInfo> ().m_Clip = m_AssetBundle.LoadAsset (data [instanceID] ["audio"].ToString ()) as AudioClip;
 		}
-		Object t = m_AssetBundle.LoadAsset (tempobj.GetComponent<PlantInfo> ().m_Content);
-		tempobj.AddComponent<textstr> ().text = t.ToString ();
+		Object contentAsset = m_AssetBundle.LoadAsset (tempobj.GetComponent<PlantInfo> ().m_Content);
+		tempobj.AddComponent<textstr> ().text = contentAsset.ToString ();
 
 		tempobj.AddComponent<AudioSource> ();
 
@@ -181,9 +179,7 @@ public class ShengHuoDown : MonoBehaviour {
 			for (int a = 0; a < data.Count; a++) {
 				Debug.Log (data [a] ["name"].ToString ());
 
-				Object testObj = m_AssetBundle.LoadAsset (data [a] ["name"].ToString ());
-
-				GameObject obj = testObj as GameObject;
+				GameObject obj = m_AssetBundle.LoadAsset (data [a] ["name"].ToString ()) as GameObject;
 
 				GameObject tempobj = Instantiate (obj);
 
@@ -307,9 +303,9 @@ public class ShengHuoDown : MonoBehaviour {
             }
         }
 
-        PlantInfo tt = mainModels[id].GetComponent<PlantInfo>();
-		if (tt.m_Clip != null) {
-			m_Audio.clip = tt.m_Clip;
+        PlantInfo plantInfo = mainModels[id].GetComponent<PlantInfo>();
+		if (plantInfo.m_Clip != null) {
+			m_Audio.clip = plantInfo.m_Clip;
 			if (!m_Audio.isPlaying) {
 				m_Audio.Play ();
 			} else {

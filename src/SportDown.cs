@@ -161,10 +161,8 @@ public class SportDown : MonoBehaviour
         }
         // contentjson names a second text asset in the bundle. Its text is kept on textstr for
         // CreatContentButton after the bundle is unloaded.
-        UnityEngine.Object obj5 = m_AssetBundle.LoadAsset(tempobj.GetComponent<PlantInfo>().m_Content);
-        string str = obj5.ToString();
-        textstr t = tempobj.AddComponent<textstr>();
-        t.text = str;
+        UnityEngine.Object contentAsset = m_AssetBundle.LoadAsset(tempobj.GetComponent<PlantInfo>().m_Content);
+        tempobj.AddComponent<textstr>().text = contentAsset.ToString();
         tempobj.AddComponent<AudioSource>();
         mainModels.Add(tempobj);
         instanceID++;

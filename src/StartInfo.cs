@@ -266,14 +266,14 @@ public class StartInfo : MonoBehaviour {
 
         // m_AnimalIntro and m_AnimalConent are asset names inside the same bundle whose text is
         // JSON.
-        Object url = m_AssetBundle.LoadAsset(animalSelf.m_AnimalIntro);
-        string turl = url.ToString();
-        Debug.Log(turl);
-        CreatAnimatorButton(turl);
+        Object animatorAsset = m_AssetBundle.LoadAsset(animalSelf.m_AnimalIntro);
+        string animatorJson = animatorAsset.ToString();
+        Debug.Log(animatorJson);
+        CreatAnimatorButton(animatorJson);
 
         Object contentObject = m_AssetBundle.LoadAsset(animalSelf.m_AnimalConent);
-        string turlContent = contentObject.ToString();
-        CreatContentButton(turlContent);
+        string contentJson = contentObject.ToString();
+        CreatContentButton(contentJson);
     }
     /// <summary>
     /// 创建简介内容

@@ -228,8 +228,8 @@ public class StartInfoSea1 : MonoBehaviour {
         }
 
         Object contentObject = m_AssetBundle.LoadAsset(animalSelf.m_AnimalConent);
-        string turlContent = contentObject.ToString();
-        CreatContentButton(turlContent);
+        string contentJson = contentObject.ToString();
+        CreatContentButton(contentJson);
     }
     /// <summary>
     /// 创建简介内容

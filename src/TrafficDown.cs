@@ -96,9 +96,9 @@ public class TrafficDown : MonoBehaviour
             yield break;
         }
 
-        Object m_object = m_AssetBundle.LoadAsset("info");
+        Object infoAsset = m_AssetBundle.LoadAsset("info");
 
-        string intro = m_object.ToString();
+        string intro = infoAsset.ToString();
         data = JsonMapper.ToObject(intro);
         progressLabels.text = "数据分解中:";
         if (data.IsArray)
@@ -131,8 +131,8 @@ public class TrafficDown : MonoBehaviour
         {
             tempobj.GetComponent<TrafficInfo>().m_ShotClip = m_AssetBundle.LoadAsset(data[instanceID]["shotAudio"].ToString()) as AudioClip;
         }
-        Object m_object = m_AssetBundle.LoadAsset(tempobj.GetComponent<TrafficInfo>().m_Content);
-        tempobj.AddComponent<textstr>().text = m_object.ToString();
+        Object contentAsset = m_AssetBundle.LoadAsset(tempobj.GetComponent<TrafficInfo>().m_Content);
+        tempobj.AddComponent<textstr>().text = contentAsset.ToString();
         tempobj.AddComponent<AudioSource>();
 
         mainModels.Add(tempobj);

@@ -167,11 +167,9 @@ public class WeaponDown : MonoBehaviour {
             tempobj.GetComponent<TrafficInfo>().m_ShotClip = m_AssetBundle.LoadAsset(data[instanceID]["shotAudio"].ToString()) as AudioClip;
 
         // m_Content holds the name of a text asset in the bundle, not the text itself.
-        UnityEngine.Object LoadTextAsset = m_AssetBundle.LoadAsset(tempobj.GetComponent<TrafficInfo>().m_Content);
+        UnityEngine.Object contentAsset = m_AssetBundle.LoadAsset(tempobj.GetComponent<TrafficInfo>().m_Content);
 
-        textstr str = tempobj.AddComponent<textstr>();
-
-        str.text = LoadTextAsset.ToString();
+        tempobj.AddComponent<textstr>().text = contentAsset.ToString();
 
         tempobj.AddComponent<AudioSource>();
 

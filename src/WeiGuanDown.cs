@@ -135,9 +135,8 @@ public class WeiGuanDown : MonoBehaviour
 
         // The contentjson field names another asset in the bundle; its text is kept on textstr
         // because the bundle is unloaded once loading ends.
-        Object contentdata = m_AssetBundle.LoadAsset(tempobj.GetComponent<WgInfo>().m_Content);
-        textstr tstr = tempobj.AddComponent<textstr>();
-        tstr.text = contentdata.ToString();
+        Object contentAsset = m_AssetBundle.LoadAsset(tempobj.GetComponent<WgInfo>().m_Content);
+        tempobj.AddComponent<textstr>().text = contentAsset.ToString();
 
         tempobj.AddComponent<AudioSource>();
 
@@ -358,10 +357,10 @@ public class WeiGuanDown : MonoBehaviour
             if (mainModels[id].GetComponent<AudioSource>().isPlaying)
                 mainModels[id].GetComponent<AudioSource>().Stop();
         }
-        WgInfo a = mainModels[id].GetComponent<WgInfo>();
-        if (a.m_Clip != null)
+        WgInfo wgInfo = mainModels[id].GetComponent<WgInfo>();
+        if (wgInfo.m_Clip != null)
         {
-            m_Audio.clip = a.m_Clip;
+            m_Audio.clip = wgInfo.m_Clip;
             if (!m_Audio.isPlaying)
             {
                 m_Audio.Play();
