@@ -237,7 +237,7 @@ public class PlantDown : MonoBehaviour {
         mainModels [id].transform.SetParent (arParentTrans);
         mainModels [id].transform.localPosition = Vector3.zero;
         mainModels [id].transform.localScale = Vector3.one;
-        mainModels [id].transform.localRotation = Quaternion.Euler (new Vector3 (0, 0, 0));
+        mainModels [id].transform.localRotation = Quaternion.Euler (Vector3.zero);
 
         foreach (GameObject item in skyObjs) {
             if (item != null) {

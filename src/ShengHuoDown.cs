@@ -213,7 +213,7 @@ public class ShengHuoDown : MonoBehaviour {
 		mainModels [id].transform.SetParent (arParentTrans);
 		mainModels [id].transform.localPosition = Vector3.zero;
 		mainModels [id].transform.localScale = Vector3.one;
-		mainModels [id].transform.localRotation = Quaternion.Euler (new Vector3 (0, 0, 0));
+		mainModels [id].transform.localRotation = Quaternion.Euler (Vector3.zero);
 
 		#region 停止动作 重置动作
 		// Child 0 must carry an Animation here, because its result is read without a null check.
