@@ -81,7 +81,7 @@ public class AnimalDown2 : MonoBehaviour {
         {
             // Shows the asynchronous bundle load as a percentage; progress runs 0 to 1, so 0.5
             // prints as 50.
-            progressLabels.text = "数据加载中:" + (bundleLoadRequest.progress * 100).ToString() + "%"; ;
+            progressLabels.text = "数据加载中:" + (bundleLoadRequest.progress * 100).ToString() + "%";
         }
 
     }
